@@ -1,0 +1,8 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum DateTimeMode
+{
+    DateOnly,
+    TimeOnly,
+    DateAndTime
+}

@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum EditMode
+{
+    Create,
+    View
+}

@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum MethodResult { 
+    True,
+    False,
+    Error
+}

@@ -1,0 +1,11 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum TouchActionType
+{
+    Entered,
+    Pressed,
+    Moved,
+    Released,
+    Exited,
+    Cancelled,
+}

@@ -1,0 +1,8 @@
+namespace MitaNex.Mobile.Helpers.ExifReader;
+
+public enum ExifGpsLongitudeRef
+{
+    Unknown,
+    East,
+    West,
+}

@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.API
+{
+    public class APIClientService
+    {
+        public MitaNex.Mobile.Interfaces.IAPIClient API { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Interfaces
+{
+    public interface IDateTimeService
+    {
+        string GetCurrentTimeZone();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Net.Http;
+
+namespace MitaNex.Mobile.Interfaces
+{
+    public interface IHttpClientService
+    {
+        HttpClient CreateHttpClient();
+    }
+}

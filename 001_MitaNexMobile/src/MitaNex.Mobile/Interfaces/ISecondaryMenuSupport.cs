@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+using Xamarin.Forms;
+
+namespace MitaNex.Mobile.Interfaces
+{
+    public interface ISecondaryMenuSupport
+    {
+        string PrimaryItemText { get; }
+        float RowHeight { get; }
+        bool IsMasterInMasterDetailPage { get; }
+        IList<ToolbarItem> GetToolbarItems(System.EventHandler toolbarItemsUpdated, System.EventHandler initiateTearDown);
+        void RemoveToolbarItem(ToolbarItem toolbarItem);
+    }
+}

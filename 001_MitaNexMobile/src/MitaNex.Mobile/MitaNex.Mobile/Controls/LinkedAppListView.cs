@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Controls;
+public class LinkedAppListView : ListView
+{
+    public LinkedAppListView()
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Controls;
+
+public class MitaNexScrollView : ScrollView
+{
+    public Action<double> SetScrollY;
+}

@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Interfaces.Fields
+{
+    internal interface IMediaField
+    {
+        bool HasValue { get; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Interfaces.Fields;
+
+internal interface ITimerField
+{
+    bool HasValue { get; }
+}

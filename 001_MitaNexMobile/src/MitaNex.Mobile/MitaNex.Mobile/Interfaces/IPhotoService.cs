@@ -1,0 +1,8 @@
+namespace MitaNex.Mobile.Interfaces
+{
+    public interface IPhotoService
+    {
+        Task<List<FileResult>> PickPhotos();
+
+    }
+}

@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Interfaces;
+
+public interface ISystemUptimeService
+{
+    double GetSystemUptime();
+}

@@ -1,0 +1,96 @@
+using MitaNex.Mobile.Resources.Translations;
+
+namespace MitaNex.Mobile.Views
+{
+    public partial class NotePage : ContentPage
+    {
+        #region Properties
+
+        private string Text { get; set; }
+        private TaskCompletionSource<Tuple<string, bool>> _taskCompletionSource;
+
+        #endregion
+
+        #region Lifecycle
+        public NotePage()
+        {
+            InitializeComponent();
+
+        }
+
+        public void SetNoteFocus()
+        {
+            if (string.IsNullOrEmpty(Text))
+            {
+                NoteEditor.Focus();
+            }
+        }
+
+        public NotePage(string fieldValue, bool readOnly, string title, string toolTipText)
+        {
+            InitializeComponent();
+            Text = fieldValue;
+            fieldNameLabel.Text = title;
+            toolTipTextLabel.Text = toolTipText;
+            if (!readOnly)
+            {
+                NoteEditor.Text = fieldValue;
+                NoteEditor.TextChanged += (sender, e) =>
+                {
+                    if (e.NewTextValue == " ") // If the only character entered is a space
+                    {
+                        NoteEditor.Text = string.Empty; // Clear the entry
+                    }
+                };
+            }
+            else
+            {
+                var itemToRemove = ToolbarItems.FirstOrDefault(t => t.Text == AppResources.Done);
+                if (itemToRemove != null)
+                {
+                    ToolbarItems.Remove(itemToRemove);
+                }
+
+                var itemToRename = ToolbarItems.FirstOrDefault(t => t.Text == AppResources.Cancel);
+                if (itemToRename != null)
+                {
+                    itemToRename.Text = AppResources.Back;
+                }
+
+            }
+            NoteEditor.IsReadOnly = readOnly;
+        }
+
+        public Task<Tuple<string, bool>> GetFieldValue()
+        {
+            _taskCompletionSource = new TaskCompletionSource<Tuple<string, bool>>();
+            return _taskCompletionSource.Task;
+        }
+
+
+        private void ToolbarItem_DoneClicked(object sender, System.EventArgs e)
+        {
+            NoteEditor.HideSoftInputAsync(CancellationToken.None);
+            if (_taskCompletionSource != null)
+            {
+                _taskCompletionSource.SetResult(Tuple.Create(NoteEditor.Text, true)); // Set the result
+                _taskCompletionSource = null; // Clear the task completion source
+            }
+
+        }
+
+
+        private void ToolbarItem_CancelClicked(object sender, System.EventArgs e)
+        {
+            NoteEditor.HideSoftInputAsync(CancellationToken.None);
+            if (_taskCompletionSource != null)
+            {
+                _taskCompletionSource.SetResult(Tuple.Create(Text, false)); // Set the result
+                _taskCompletionSource = null; // Clear the task completion source
+            }
+
+
+        }
+        #endregion
+    }
+}
