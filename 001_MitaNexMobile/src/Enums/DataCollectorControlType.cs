@@ -19,5 +19,9 @@ public enum DataCollectorControlType
     Calculation = 17,
     SetValue = 18,
     DateCalculation = 19,
-    Video = 20
+    Video = 20,
+    SingleSelect = Select,
+    MultiSelect = MultipleSelect,
+    Notes = Note,
+    Signature = SketchOrSignature
 }

@@ -3,5 +3,6 @@ namespace MitaNex.Mobile.Enums;
 public enum EditMode
 {
     Create,
-    View
+    View,
+    Edit
 }

@@ -9,5 +9,7 @@ public enum SynchronisationStatus
     Inbound = 6,
     Outbound = 5,
     Inbound_Submitted = 4,
-    Outbound_Submitted = 3
+    Outbound_Submitted = 3,
+    Save = NotCompleted,
+    Dirty = 7
 }

@@ -8,7 +8,7 @@ using Microsoft.AppCenter.Crashes;
 
 namespace MitaNex.Mobile.Diagnostics
 {
-	public class Logging
+	public static class Logging
 	{
         #region Init
 
@@ -28,22 +28,22 @@ namespace MitaNex.Mobile.Diagnostics
 
         #region Event and Exception Logging
 
-        public static void LogException(Exception ex)
+        public static void LogException(this Exception ex)
         {
             LogException(ex, null, null);
         }
 
-        public static void LogException(Exception ex, string additionalMessage)
+        public static void LogException(this Exception ex, string additionalMessage)
         {
             LogException(ex, additionalMessage, null);
         }
 
-        public static void LogException(Exception ex, IDictionary<string, string> properties = null)
+        public static void LogException(this Exception ex, IDictionary<string, string> properties = null)
         {
             LogException(ex, null, properties);
         }
 
-        public static void LogException(Exception ex, string additionalMessage, IDictionary<string, string> properties)
+        public static void LogException(this Exception ex, string additionalMessage, IDictionary<string, string> properties)
         {
             try
             {

@@ -11,11 +11,11 @@ using MitaNex.Mobile.Resources.Translations;
 
 namespace MitaNex.Mobile.Mapping
 {
-    public class Mapper
+    public static class Mapper
     {
         #region Domain
         #region Database to Domain
-        public static DataCollectorMedia ToDomain(Models.Database.DataCollectorSubmissionMedia media)
+        public static DataCollectorMedia ToDomain(this Models.Database.DataCollectorSubmissionMedia media)
         {
             if (media == null)
             {
@@ -99,7 +99,7 @@ namespace MitaNex.Mobile.Mapping
                 };
         }
 
-        public static Models.Domain.Alert ToDomain(Models.Database.Alert alert)
+        public static Models.Domain.Alert ToDomain(this Models.Database.Alert alert)
         {
             if (alert == null)
             {
@@ -123,7 +123,7 @@ namespace MitaNex.Mobile.Mapping
         #endregion
 
         #region Database to Database
-        public static DataCollectorSubmissionMedia ToDatabase(DataCollectorMedia media, string dataCollectorSubmissionLocalReferenceID, string submissionFieldReferenceID)
+        public static DataCollectorSubmissionMedia ToDatabase(this DataCollectorMedia media, string dataCollectorSubmissionLocalReferenceID, string submissionFieldReferenceID)
         {
             if (media == null)
             {

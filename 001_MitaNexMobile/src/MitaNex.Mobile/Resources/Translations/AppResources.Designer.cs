@@ -456,6 +456,15 @@ namespace MitaNex.Mobile.Resources.Translations {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Created Date.
+        /// </summary>
+        internal static string CreatedDate {
+            get {
+                return ResourceManager.GetString("CreatedDate", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Current Password.
         /// </summary>
         internal static string CurrentPassword {
@@ -1860,6 +1869,15 @@ namespace MitaNex.Mobile.Resources.Translations {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Sort.
+        /// </summary>
+        internal static string Sort {
+            get {
+                return ResourceManager.GetString("Sort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Sort A to Z.
         /// </summary>
         internal static string SortAtoZ {
@@ -1892,6 +1910,15 @@ namespace MitaNex.Mobile.Resources.Translations {
         internal static string SortOn3rd {
             get {
                 return ResourceManager.GetString("SortOn3rd", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Start Date.
+        /// </summary>
+        internal static string StartDate {
+            get {
+                return ResourceManager.GetString("StartDate", resourceCulture);
             }
         }
         
@@ -2261,6 +2288,15 @@ namespace MitaNex.Mobile.Resources.Translations {
         internal static string UpdatingUserData {
             get {
                 return ResourceManager.GetString("UpdatingUserData", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Upload Date.
+        /// </summary>
+        internal static string UploadDate {
+            get {
+                return ResourceManager.GetString("UploadDate", resourceCulture);
             }
         }
         

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 
 namespace MitaNex.Mobile.Helpers;
 
-public class DateTimeHelper
+public static class DateTimeHelper
 {
     public static async Task<bool> RefreshServerUTCDateTime()
     {
@@ -308,7 +308,7 @@ public class DateTimeHelper
     private static DateTime? _serverUTCDateTime = null;
     private static Double? _systemUpTimeAtServerUTCDateTime = null;
 
-    public static string ToLongDate(DateTime datetime)
+    public static string ToLongDate(this DateTime datetime)
     {
         return $"{datetime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern)} {datetime.Year}";
     }
@@ -323,7 +323,7 @@ public class DateTimeHelper
         return $"{datetime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.MonthDayPattern)} {datetime.Year} {datetime.ToString("HH:mm")}";
     }
 
-    public static string ToShortDateTime(DateTime datetime)
+    public static string ToShortDateTime(this DateTime datetime)
     {
         return $"{datetime.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern)} {datetime.ToString("HH:mm")}";
     }

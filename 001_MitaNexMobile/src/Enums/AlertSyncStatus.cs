@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum AlertSyncStatus
+{
+    LocalOnly = 1,
+    Synced = 2
+}

@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum DocumentFavouriteSynchronisationStatus
+{
+    Completed = 2
+}

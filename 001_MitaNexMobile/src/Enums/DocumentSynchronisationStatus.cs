@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Enums;
+
+public enum DocumentSynchronisationStatus
+{
+    Completed = 2
+}

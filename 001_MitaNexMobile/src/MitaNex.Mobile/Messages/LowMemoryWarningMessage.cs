@@ -1,0 +1,5 @@
+namespace MitaNex.Mobile.Messages;
+
+public class LowMemoryWarningMessage
+{
+}

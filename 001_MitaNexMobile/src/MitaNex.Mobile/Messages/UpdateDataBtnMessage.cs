@@ -1,0 +1,11 @@
+namespace MitaNex.Mobile.Messages;
+
+public class UpdateDataBtnMessage
+{
+    public UpdateDataBtnMessage(bool canUpdateData)
+    {
+        CanUpdateData = canUpdateData;
+    }
+
+    public bool CanUpdateData { get; }
+}

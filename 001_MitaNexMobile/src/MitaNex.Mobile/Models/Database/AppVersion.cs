@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace MitaNex.Mobile.Models.Database;
+
+public class AppVersion
+{
+    [PrimaryKey]
+    public string Build { get; set; }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace MitaNex.Mobile.Models.Database;
+
+public class RemovedDataCollectorSubmission
+{
+    [PrimaryKey]
+    public int DataCollectorSubmissionID { get; set; }
+}

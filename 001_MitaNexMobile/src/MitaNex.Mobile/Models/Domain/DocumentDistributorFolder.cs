@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Models.Domain;
+
+public class DocumentDistributorFolder : DocumentDistributorItem
+{
+    public bool IsRootFolder { get; set; }
+}

@@ -1,0 +1,17 @@
+using MitaNex.Mobile.Enums;
+using MitaNex.Mobile.Interfaces;
+
+namespace MitaNex.Mobile.Models.Domain.Forms;
+
+public class SectionRule : IBranchingRule
+{
+    public int SortOrder { get; set; }
+
+    public string FieldReferenceId { get; set; }
+
+    public RuleOperator Operator { get; set; }
+
+    public string FieldValue { get; set; }
+
+    public IList<string> Sections { get; set; }
+}

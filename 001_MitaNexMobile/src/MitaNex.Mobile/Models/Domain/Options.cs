@@ -1,0 +1,5 @@
+namespace MitaNex.Mobile.Models.Domain;
+
+public class Options : OptionData
+{
+}

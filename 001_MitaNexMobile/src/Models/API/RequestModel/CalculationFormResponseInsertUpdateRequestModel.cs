@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Models.API.RequestModel;
+
+public class CalculationFormResponseInsertUpdateRequestModel : BaseFormResponseInsertUpdateRequestModel
+{
+    public decimal CalculationValue { get; set; }
+}

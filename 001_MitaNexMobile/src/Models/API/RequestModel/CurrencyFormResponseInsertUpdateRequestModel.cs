@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Models.API.RequestModel;
+
+public class CurrencyFormResponseInsertUpdateRequestModel : BaseFormResponseInsertUpdateRequestModel
+{
+    public decimal CurrencyValue { get; set; }
+}

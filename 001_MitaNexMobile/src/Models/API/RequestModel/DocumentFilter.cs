@@ -1,0 +1,8 @@
+namespace MitaNex.Mobile.Models.API.RequestModel;
+
+public class DocumentFilter
+{
+    public int DocumentDistributorID { get; set; }
+
+    public string DocumentReferenceID { get; set; }
+}

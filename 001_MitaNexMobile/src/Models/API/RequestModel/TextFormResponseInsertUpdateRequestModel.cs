@@ -1,0 +1,6 @@
+namespace MitaNex.Mobile.Models.API.RequestModel;
+
+public class TextFormResponseInsertUpdateRequestModel : BaseFormResponseInsertUpdateRequestModel
+{
+    public string TextValue { get; set; }
+}

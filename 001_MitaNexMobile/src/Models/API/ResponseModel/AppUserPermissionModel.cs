@@ -1,0 +1,8 @@
+namespace MitaNex.Mobile.Models.API.ResponseModel;
+
+public class AppUserPermissionModel : BaseResponseModel
+{
+    public string AppId { get; set; }
+
+    public int UserId { get; set; }
+}

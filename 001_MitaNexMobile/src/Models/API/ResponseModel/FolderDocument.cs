@@ -1,0 +1,5 @@
+namespace MitaNex.Mobile.Models.API.ResponseModel;
+
+public class FolderDocument : ValidDateRangeDocumentModel
+{
+}

@@ -1,0 +1,32 @@
+namespace MitaNex.Mobile.Models.API.ResponseModel;
+
+public class SectionModel : BaseResponseModel
+{
+    public Guid SectionReferenceId { get; set; }
+
+    public string Title { get; set; }
+
+    public int? SortOrder { get; set; }
+
+    public bool CollapseOnMobile { get; set; }
+
+    public string ToolTipText { get; set; }
+
+    public string ToolTipDocumentFileName { get; set; }
+
+    public int RepeatingSections { get; set; }
+
+    public string RepeatSectionWhenOptionSelected { get; set; }
+
+    public bool LockFieldsOncePopulated { get; set; }
+
+    public bool IsLinkedApp { get; set; }
+
+    public int? LinkedAppFormId { get; set; }
+
+    public string LinkedAppResponseFieldValue { get; set; }
+
+    public string LinkedAppLinkedText { get; set; }
+
+    public string LinkedAppSummaryLabelFields { get; set; }
+}

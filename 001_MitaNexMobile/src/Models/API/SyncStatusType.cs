@@ -1,0 +1,7 @@
+namespace MitaNex.Mobile.Models.Api;
+
+public enum SyncStatusType
+{
+    Pending = 1,
+    Synced = 2
+}

@@ -1,0 +1,8 @@
+// Stand-in for MAUI Essentials: EmailBodyFormat.
+namespace Microsoft.Maui.ApplicationModel.Communication;
+
+public enum EmailBodyFormat
+{
+    PlainText,
+    Html,
+}
