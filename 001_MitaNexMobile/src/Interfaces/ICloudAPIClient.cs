@@ -33,6 +33,8 @@ public interface ICloudAPIClient
     Task<FileModel> GetMediaFileAsync(string mediaReferendId, string submissionReferenceId);
     Task<FileModel> GetReportFileAsync(int formSubmissionId, bool isOneToMany, int reportId);
 
+    Task<TResult> Get<TFilter, TResult>(TFilter filter, string relativeUrl);
+
     Task Post<T>(T record);
     Task Put<T>(T record);
     Task<T2> Post<T, T2>(T record) where T2 : BaseResponseModel;

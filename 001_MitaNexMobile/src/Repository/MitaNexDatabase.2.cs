@@ -1,10 +1,7 @@
 using MitaNex.Mobile.Controls;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Interfaces;
-using MitaNex.Mobile.Models.Data.Responses;
 using MitaNex.Mobile.Models.Database;
-using MitaNex.Mobile.Models.Responses;
-using MitaNex.Mobile.Resources.Languages;
 using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui.Devices;
 using Newtonsoft.Json;
@@ -12,10 +9,7 @@ using Telerik.Data.Core.Fields;
 using SQLite;
 using System.Linq.Expressions;
 using System.Collections;
-using MitaNex.Mobile.Models.Database.Trips;
-using MitaNex.Mobile.AppData;
 using System.Collections.Concurrent;
-using MitaNex.Mobile.Models.Literals;
 using MitaNex.Mobile.Diagnostics;
 
 namespace MitaNex.Mobile.Repository;

@@ -1,12 +1,10 @@
 using SQLite;
 using MitaNex.Mobile.Interfaces;
 using MitaNex.Mobile.Enums;
-using MitaNex.Mobile.Globals;
 using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models;
 using MitaNex.Mobile.Diagnostics;
 using Microsoft.Maui.Graphics.Platform;
-using MitaNex.Mobile.Models.Webstar.Data;
 using Microsoft.Maui.Storage;
 
 namespace MitaNex.Mobile.Repository

@@ -3,7 +3,6 @@ using MitaNex.Mobile.Enums;
 using MitaNex.Mobile.Interfaces;
 using MitaNex.Mobile.Models.Domain;
 using MitaNex.Mobile.Resources.Translations;
-using MitaNex.Mobile.StaticData;
 using MitaNex.Mobile.ViewModels;
 using Microsoft.AppCenter.Crashes;
 

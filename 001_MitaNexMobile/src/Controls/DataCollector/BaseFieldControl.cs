@@ -1,10 +1,7 @@
 using MitaNex.Mobile.CustomEventArgs;
 using MitaNex.Mobile.Diagnostics;
 using MitaNex.Mobile.Helpers;
-using MitaNex.Mobile.Models.API.Response.Forms;
 using MitaNex.Mobile.Models.Domain.Forms;
-using MitaNex.Mobile.Models.Domain.Forms.Common;
-using MitaNex.Mobile.Models.Domain.Forms.GlobalData;
 using MitaNex.Mobile.Resources.Translations;
 using MitaNex.Mobile.Services;
 using MitaNex.Mobile.Services.Interfaces;

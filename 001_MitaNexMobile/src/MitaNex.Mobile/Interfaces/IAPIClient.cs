@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using MitaNex.Mobile.Models.API.ResponseModel;
 using System;
-using static MitaNex.Mobile.Models.Domain.Constants;
 using MitaNex.Mobile.Enums;
 using MitaNex.Mobile.Models.Database;
 

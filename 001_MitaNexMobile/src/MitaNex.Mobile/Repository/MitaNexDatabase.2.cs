@@ -1,5 +1,4 @@
 using MitaNex.Mobile.Interfaces;
-using MitaNex.Mobile.Static_Classes;
 using System;
 using SQLite;
 using MitaNex.Mobile.Models.Database;

@@ -8,7 +8,6 @@ using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Interfaces;
 using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models.Domain.Forms;
-using MitaNex.Mobile.Models.Payloads;
 using MitaNex.Mobile.Resources.Translations;
 using MitaNex.Mobile.Services;
 using MitaNex.Mobile.ViewModels;

@@ -8,7 +8,6 @@ using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models.Domain.Forms;
 using MitaNex.Mobile.Diagnostics;
-using MitaNex.Mobile.FormsBuilder;
 using MitaNex.Mobile.Models.Database.Extensions;
 using MitaNex.Mobile.Interfaces;
 using MitaNex.Mobile.Resources.Translations;

@@ -1,6 +1,6 @@
 using MitaNex.Mobile.Constants;
 using MitaNex.Mobile.CustomEventArgs;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 
 namespace MitaNex.Mobile.Effects
 {

@@ -23,4 +23,6 @@ public class AuthenticationResponse
     public int? MinimumPasswordLength { get; set; }
 
     public int? VideoMaxLengthInSeconds { get; set; }
+
+    public string Message { get; set; }
 }

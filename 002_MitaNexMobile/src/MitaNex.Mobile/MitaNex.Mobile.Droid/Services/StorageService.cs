@@ -9,15 +9,13 @@ using Android.Util;
 using Android.Graphics;
 
 using Java.Util.Zip;
-using Xamarin.Forms;
+using Microsoft.Maui.Controls;
 using MitaNex.Mobile.Droid.Services;
 using Android.OS;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Interfaces;
 using System.Security.Cryptography;
 using MitaNex.Mobile.Models;
-using MitaNex.Mobile.Models.Types;
-using MitaNex.Mobile.Exceptions;
 using System.Security.Authentication;
 using Android.Content;
 using MitaNex.Mobile.Views;
@@ -27,7 +25,6 @@ using Android.Views;
 using Android.Net;
 using Android.Provider;
 using Com.Syncfusion.Sfimageeditor;
-using MitaNex.Mobile.Models.Sync;
 using Path = System.IO.Path;
 
 namespace MitaNex.Mobile.Droid.Services

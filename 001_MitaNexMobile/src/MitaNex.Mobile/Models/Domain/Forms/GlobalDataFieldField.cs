@@ -3,7 +3,6 @@ using MitaNex.Mobile.Controls.DataCollector;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Interfaces.Fields;
 using MitaNex.Mobile.Models.Database;
-using MitaNex.Mobile.Validations;
 using MitaNex.Mobile.ViewModels;
 
 namespace MitaNex.Mobile.Models.Domain.Forms;

@@ -2,7 +2,6 @@ using MitaNex.Mobile.Controls.DataCollector;
 using MitaNex.Mobile.Enums;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Models.Database;
-using MitaNex.Mobile.Validations;
 using MitaNex.Mobile.ViewModels;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 

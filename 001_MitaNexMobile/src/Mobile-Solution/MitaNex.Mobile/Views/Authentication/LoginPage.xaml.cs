@@ -1,12 +1,9 @@
 using MitaNex.Mobile.Diagnostics;
-using MitaNex.Mobile.Diagnostics.Interfaces;
-using MitaNex.Mobile.Diagnostics.Models;
 using MitaNex.Mobile.ViewModels;
 using Microsoft.Maui.ApplicationModel;
 using CommunityToolkit.Maui.Extensions;
 using MitaNex.Mobile.Repository;
 using MitaNex.Mobile.Interfaces;
-using MitaNex.Mobile.Controls.Popups;
 
 namespace MitaNex.Mobile.Views
 {

@@ -15,7 +15,6 @@ using Microsoft.Maui.Controls.Shapes;
 
 using Syncfusion.Maui.Core.Carousel;
 using CommunityToolkit.Mvvm.Input;
-using MitaNex.Mobile.ViewModels.Reports;
 using Syncfusion.Maui.DataSource;
 using MitaNex.Mobile.Models;
 using System.Net.Http;

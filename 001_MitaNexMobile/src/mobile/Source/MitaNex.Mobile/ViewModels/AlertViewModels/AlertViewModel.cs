@@ -1,4 +1,3 @@
-using MitaNex.Mobile.Services.Synchronization;
 using MDatabase = MitaNex.Mobile.Models.Database;
 using MDomain = MitaNex.Mobile.Models.Domain;
 

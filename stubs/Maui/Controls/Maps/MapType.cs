@@ -1,0 +1,9 @@
+// Stand-in for MAUI: the kind of map shown.
+namespace Microsoft.Maui.Maps;
+
+public enum MapType
+{
+    Street,
+    Satellite,
+    Hybrid,
+}

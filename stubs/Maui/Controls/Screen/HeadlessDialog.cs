@@ -1,0 +1,95 @@
+// Stand-in for MAUI: an alert, action sheet or picker dialog on the headless screen, waiting for the user's answer.
+using System.Globalization;
+using Microsoft.Maui.ApplicationModel;
+
+namespace Microsoft.Maui.Controls;
+
+public sealed class HeadlessDialog
+{
+    private readonly Func<string, (bool Valid, object Result)> _interpret;
+    private readonly Action<object> _complete;
+    private bool _answered;
+
+    internal HeadlessDialog(string kind, string title, string message, IReadOnlyList<string> buttons,
+        Func<string, (bool Valid, object Result)> interpret, Action<object> complete)
+    {
+        Kind = kind;
+        Title = title;
+        Message = message;
+        Buttons = buttons;
+        _interpret = interpret;
+        _complete = complete;
+    }
+
+    public string Kind { get; }
+
+    public string Title { get; }
+
+    public string Message { get; }
+
+    public IReadOnlyList<string> Buttons { get; }
+
+    public bool Answer(string text)
+    {
+        if (_answered)
+        {
+            return false;
+        }
+        var (valid, result) = _interpret(text);
+        if (!valid)
+        {
+            return false;
+        }
+        _answered = true;
+        HeadlessScreen.Remove(this);
+        if (!HeadlessMainThread.IsAttached || HeadlessMainThread.IsMainThread)
+        {
+            _complete(result);
+        }
+        else
+        {
+            HeadlessMainThread.Post(() => _complete(result));
+        }
+        return true;
+    }
+
+    public override string ToString()
+    {
+        var buttons = Buttons.Count > 0 ? " [" + string.Join(" | ", Buttons) + "]" : "";
+        return $"{Kind}: {Title} {Message}{buttons}".Trim();
+    }
+
+    internal static HeadlessDialog Choice(string kind, string title, string message, IReadOnlyList<string> buttons, Action<string> complete)
+    {
+        return new HeadlessDialog(kind, title, message, buttons,
+            text =>
+            {
+                var match = buttons.FirstOrDefault(b => string.Equals(b, text?.Trim(), StringComparison.OrdinalIgnoreCase));
+                return (match != null, match);
+            },
+            result => complete((string)result));
+    }
+
+    internal static HeadlessDialog Date(string title, DateTime current, DateTime minimum, DateTime maximum, Action<DateTime> complete)
+    {
+        return new HeadlessDialog("Date", title, current.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture), Array.Empty<string>(),
+            text =>
+            {
+                var valid = DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var date)
+                    && date.Date >= minimum.Date && date.Date <= maximum.Date;
+                return (valid, date.Date);
+            },
+            result => complete((DateTime)result));
+    }
+
+    internal static HeadlessDialog Time(string title, TimeSpan current, Action<TimeSpan> complete)
+    {
+        return new HeadlessDialog("Time", title, current.ToString(@"hh\:mm", CultureInfo.InvariantCulture), Array.Empty<string>(),
+            text =>
+            {
+                var valid = TimeSpan.TryParse(text, CultureInfo.InvariantCulture, out var time) && time >= TimeSpan.Zero && time < TimeSpan.FromDays(1);
+                return (valid, time);
+            },
+            result => complete((TimeSpan)result));
+    }
+}

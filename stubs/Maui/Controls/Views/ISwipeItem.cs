@@ -1,0 +1,6 @@
+// Stand-in for MAUI: an item a SwipeView reveals.
+namespace Microsoft.Maui;
+
+public interface ISwipeItem : IElement
+{
+}
