@@ -177,7 +177,7 @@ namespace MitaNex.Mobile
             }
         }
 
-        private static AppListViewModel GetAppListViewModel()
+        internal static AppListViewModel GetAppListViewModel()
         {
             AppListViewModel viewModel = null;
             if (Application.Current.MainPage is NavigationPage navigationPage && navigationPage.RootPage is MainPagePhone)

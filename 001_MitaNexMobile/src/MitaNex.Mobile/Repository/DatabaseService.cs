@@ -1,6 +1,5 @@
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Interfaces;
-using UIAlert = MitaNex.Mobile.Repository.RepositoryModels.UIModels.Alert;
 
 namespace MitaNex.Mobile.Repository;
 
