@@ -399,7 +399,7 @@ public partial class MitaNexDatabase : IDatabase, IDisposable
             await this.database.RunInTransactionAsync(tran =>
             {
 
-                tran.Insert(document);
+                tran.InsertOrReplace(document);
 
             });
         }

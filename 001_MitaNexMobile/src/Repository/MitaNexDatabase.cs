@@ -169,12 +169,12 @@ namespace MitaNex.Mobile.Repository
                 parameters.Add(dataCollectorSubmissionReferenceID ?? string.Empty);
 
                 string sqlstmt = $@"SELECT
-	                        *
+	                        DataCollectorSubmissionField.*
                         FROM DataCollectorSubmissionField
                         JOIN DataCollectorSubmission ON DataCollectorSubmission.DataCollectorSubmissionLocalReferenceID = DataCollectorSubmissionField.DataCollectorSubmissionLocalReferenceID
                         WHERE 
 	                        DataCollectorFieldReferenceID COLLATE NOCASE IN ({string.Join(",", fieldReferenceIds.Select(_ => "?"))})
-	                        AND DataCollectorSubmissionReferenceID = ?";
+	                        AND DataCollectorSubmission.DataCollectorSubmissionReferenceID = ?";
 
                 return await database.QueryAsync<DataCollectorSubmissionField>(sqlstmt, parameters.ToArray());
             }

@@ -25,10 +25,18 @@ internal sealed class Resource
     /// <summary>Who else may see a record (null: every signed-in user).</summary>
     public Func<Entry, ApiUser, bool> Visible { get; init; }
 
+    /// <summary>When a record last changed for a user, if not its own Modified (e.g. a form newly granted to the user).</summary>
+    public Func<Entry, ApiUser, DateTime> ChangedFor { get; init; }
+
     public List<Entry> Entries { get; } = new();
 
     public IEnumerable<Entry> VisibleTo(ApiUser user)
     {
         return Entries.Where(e => (!PerUser || e.UserId == user.UserId) && (Visible == null || Visible(e, user)));
+    }
+
+    public DateTime Changed(Entry entry, ApiUser user)
+    {
+        return ChangedFor?.Invoke(entry, user) ?? entry.Modified;
     }
 }

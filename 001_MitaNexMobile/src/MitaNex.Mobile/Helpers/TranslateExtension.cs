@@ -18,6 +18,8 @@ namespace MitaNex.Mobile.Helpers
             typeof(TranslateExtension).GetTypeInfo().Assembly));
         public string Text { get; set; }
 
+        public string Default { get; set; }
+
         public object ProvideValue(IServiceProvider serviceProvider)
         {
             if (Text == null)
@@ -27,7 +29,7 @@ namespace MitaNex.Mobile.Helpers
             string translation = resmgr.Value.GetString(Text, cultureInfo);
             if (translation == null)
             {
-                translation = Text; // returns the key, which GETS DISPLAYED TO THE USER
+                translation = Default ?? Text; // returns the key, which GETS DISPLAYED TO THE USER
             }
             return translation;
         }

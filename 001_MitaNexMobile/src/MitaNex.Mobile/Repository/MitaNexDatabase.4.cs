@@ -411,7 +411,7 @@ namespace MitaNex.Mobile.Repository
             }
         }
 
-        public async Task<(IEnumerable<Models.Database.Extensions.DataCollectorSubmissionField> fieldsResult, IEnumerable<Models.Database.Extensions.DataCollectorSubmissionMedia> mediaResult, IEnumerable<DataCollectorSubmissionRepeatedSection> repeatedSections)> GetSubmissionFieldsAndMediaAsync(int dataCollectorSubmissionId)
+        public async Task<(IEnumerable<Models.Database.Extensions.DataCollectorSubmissionField>, IEnumerable<Models.Database.Extensions.DataCollectorSubmissionMedia>, IEnumerable<DataCollectorSubmissionRepeatedSection>)> GetSubmissionFieldsAndMediaAsync(int dataCollectorSubmissionId)
         {
             var methodName = nameof(GetSubmissionFieldsAndMediaAsync);
             await AcquireSemaphore(methodName);
@@ -423,7 +423,11 @@ namespace MitaNex.Mobile.Repository
                 await database.RunInTransactionAsync(tran =>
                 {
                     fieldsResult = tran.Query<Models.Database.Extensions.DataCollectorSubmissionField>(@"
-                SELECT f.*
+                SELECT f.*,
+                    (SELECT dcf.FieldType FROM DataCollectorField dcf WHERE dcf.DataCollectorFieldReferenceID = f.DataCollectorFieldReferenceID LIMIT 1) AS FieldType,
+                    (SELECT COUNT(*) FROM DataCollectorSubmissionMedia m WHERE m.DataCollectorSubmissionFieldReferenceID = f.DataCollectorSubmissionFieldReferenceID AND m.IsDeleted = 0) AS NumberOfMedia,
+                    (SELECT m.FileName FROM DataCollectorSubmissionMedia m WHERE m.DataCollectorSubmissionFieldReferenceID = f.DataCollectorSubmissionFieldReferenceID AND m.IsDeleted = 0 ORDER BY m.SortOrder, m.CreatedTimeStamp LIMIT 1) AS FirstMediaFileName,
+                    (SELECT GROUP_CONCAT(m.FormMediaReferenceId, ';') FROM DataCollectorSubmissionMedia m WHERE m.DataCollectorSubmissionFieldReferenceID = f.DataCollectorSubmissionFieldReferenceID AND m.IsDeleted = 1 AND IFNULL(m.FormMediaReferenceId, '') <> '') AS DeletedMedia
                 FROM DataCollectorSubmissionField f 
                 INNER JOIN DataCollectorSubmission s ON s.DataCollectorSubmissionLocalReferenceID = f.DataCollectorSubmissionLocalReferenceID
                 WHERE s.DataCollectorSubmissionID = ? AND s.Status = ?", dataCollectorSubmissionId, (int)SubmissionStatusType.Pending);
@@ -540,9 +544,10 @@ namespace MitaNex.Mobile.Repository
                     var combined = syncStatus == SyncStatusType.Synced ? (int)SubmissionStatusType.Submitted : (int)SubmissionStatusType.Pending;
                     tran.Execute(
                         @"UPDATE DataCollectorSubmission SET 
-                        SyncStatus=?,CombinedSubmissionAndMediaStatus=?
+                        SyncStatus=?,CombinedSubmissionAndMediaStatus=?,Status=?
                         WHERE DataCollectorSubmissionReferenceID=?",
                         (int)syncStatus,
+                        combined,
                         combined,
                         serverDataCollectorSubmissionReferenceID);
 

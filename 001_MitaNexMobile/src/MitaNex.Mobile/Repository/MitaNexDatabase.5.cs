@@ -12,8 +12,6 @@ namespace MitaNex.Mobile.Repository
 {
     public partial class MitaNexDatabase : IDatabase, IDisposable
     {
-        private readonly SQLiteAsyncConnection database;
-
         #region data collector media upload
         public async Task<int> ConfirmSyncPendingDataCollectorSubmissionMediaAsync(string uniqueKey, string formMediaReferenceId, DateTime uploadedTimeStamp, string url)
         {

@@ -6,6 +6,10 @@ using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models.Database.Extensions;
 using SQLite;
 using System.Linq.Expressions;
+using DataCollectorSubmissionField = MitaNex.Mobile.Models.Database.DataCollectorSubmissionField;
+using DataCollectorSubmissionMedia = MitaNex.Mobile.Models.Database.DataCollectorSubmissionMedia;
+using DocumentDistributorDocument = MitaNex.Mobile.Models.Database.DocumentDistributorDocument;
+using GlobalDataFieldOption = MitaNex.Mobile.Models.Database.GlobalDataFieldOption;
 
 namespace MitaNex.Mobile.Repository;
 

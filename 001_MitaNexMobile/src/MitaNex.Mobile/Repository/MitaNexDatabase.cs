@@ -10,6 +10,8 @@ using MitaNex.Mobile.Interfaces;
 using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models.Domain;
 using SQLite;
+using Alert = MitaNex.Mobile.Models.Database.Alert;
+using AppUserPermission = MitaNex.Mobile.Models.Database.AppUserPermission;
 
 namespace MitaNex.Mobile.Repository
 {
@@ -251,11 +253,11 @@ namespace MitaNex.Mobile.Repository
 
             try
             {
-                string query = $"SELECT 2 AS AppType, AppID, AppOrderIndex AS SortOrder, Name AS AppName, 0 As PrimaryDataCollector\r\n " +
+                string query = $"SELECT 2 AS AppType, dd.DocumentDistributorID AS AppID, AppOrderIndex AS SortOrder, Name AS AppName, 0 As PrimaryDataCollector\r\n " +
                                $" FROM DocumentDistributor dd \r\n " +
                                $" LEFT OUTER JOIN AppSortOrder s1 ON dd.DocumentDistributorID = s1.AppID AND 2 = s1.AppTypeID \r\n " +
                                $" UNION \r\n " +
-                               $" SELECT 1 AS AppType, AppID, AppOrderIndex AS SortOrder, Name AS AppName, PrimaryDataCollector\r\n " +
+                               $" SELECT 1 AS AppType, dc.DataCollectorID AS AppID, AppOrderIndex AS SortOrder, Name AS AppName, PrimaryDataCollector\r\n " +
                                $" FROM DataCollector dc\r\n " +
                                $" LEFT OUTER JOIN AppSortOrder s2 ON dc.DataCollectorID = s2.AppID AND 1 = s2.AppTypeID\r\n " +
                                $" WHERE HideFromUser = 0\r\n " +

@@ -12,6 +12,8 @@ using MitaNex.Mobile.Models.Database.Extensions;
 using MitaNex.Mobile.Interfaces;
 using MitaNex.Mobile.Resources.Translations;
 using MitaNex.Mobile.Services;
+using DataCollectorSubmissionField = MitaNex.Mobile.Models.Database.DataCollectorSubmissionField;
+using DataCollectorSubmissionMedia = MitaNex.Mobile.Models.Database.DataCollectorSubmissionMedia;
 
 namespace MitaNex.Mobile.ViewModels;
 

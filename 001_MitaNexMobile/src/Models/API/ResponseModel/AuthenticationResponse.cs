@@ -24,5 +24,7 @@ public class AuthenticationResponse
 
     public int? VideoMaxLengthInSeconds { get; set; }
 
+    public string ClientLogoUrl { get; set; }
+
     public string Message { get; set; }
 }

@@ -241,7 +241,7 @@ public class PhotoField : Field, IMediaField
         return Task.FromResult<BaseFieldControl>(control);
     }
 
-    public void AssignSortOrders(int? sortOrderToSkip)
+    public void AssignSortOrders(int? sortOrderToSkip = null)
     {
         var sortOrder = 1;
         foreach (var media in Value.OrderBy(m => m.SortOrder ?? int.MaxValue).ThenBy(m => m.CreatedTimeStamp))

@@ -49,6 +49,19 @@ namespace MitaNex.Mobile.Droid.Services
             return Path.Combine(root, fileName);
         }
 
+        public List<string> GetDatabaseUserNames()
+        {
+            EnsurePath(root);
+
+            return Directory.GetFiles(root, "MitaNex_*.db3")
+                .Where(f => Path.GetExtension(f) == ".db3")
+                .Select(f => Path.GetFileNameWithoutExtension(f).Substring("MitaNex_".Length))
+                .Where(n => n != CleanUserName(null) && n != CleanUserName("timer"))
+                .Select(n => n.Replace("_at_", "@"))
+                .OrderBy(n => n, StringComparer.OrdinalIgnoreCase)
+                .ToList();
+        }
+
         public string GetStorageRootPath()
         {
             EnsurePath(root);
@@ -102,6 +115,24 @@ namespace MitaNex.Mobile.Droid.Services
         public string GetMediaPath(string username, string appReferenceId, string filename)
         {
             return Path.Combine(root, CleanUserName(username), "media", appReferenceId, filename);
+        }
+        public string GetMediaPathTryAlternate(string username, string appReferenceId, string filename)
+        {
+            var filePath = GetMediaPath(username, appReferenceId, filename);
+
+            if (File.Exists(filePath))
+            {
+                return filePath;
+            }
+
+            var existingMediaFile = FindMediaFileByFilename(username, filename);
+
+            return string.IsNullOrEmpty(existingMediaFile) ? filePath : existingMediaFile;
+        }
+        public string GetThumbnailMediaPath(string username, string submissionReferenceId, string filename)
+        {
+            // The image is shown scaled down where a thumbnail is wanted, so the media file itself serves
+            return GetMediaPathTryAlternate(username, submissionReferenceId, filename);
         }
         public byte[] GetMedia(string username, string filename)
         {
@@ -192,10 +223,25 @@ namespace MitaNex.Mobile.Droid.Services
         {
             return Path.Combine(Path.Combine(root, CleanUserName(username), "documents", "tooltips"), filename);
         }
+        public string GetGlobalDataFieldPdfPath(string username, string filename)
+        {
+            return Path.Combine(root, CleanUserName(username), "documents", "globaldatafields", filename);
+        }
         public string SaveTooltipDocument(string username, string documentReferenceID, byte[] content)
         {
             var path = Path.Combine(root, CleanUserName(username), "documents", "tooltips");
             var fileName = $"{documentReferenceID}.pdf";
+
+            EnsurePath(path);
+
+            File.WriteAllBytes(Path.Combine(path, fileName), content);
+
+            return fileName;
+        }
+        public string SaveGlobalDataFieldPdf(string username, string filename, byte[] content)
+        {
+            var path = Path.Combine(root, CleanUserName(username), "documents", "globaldatafields");
+            var fileName = Path.GetFileName(filename);
 
             EnsurePath(path);
 
@@ -213,6 +259,20 @@ namespace MitaNex.Mobile.Droid.Services
             EnsurePath(path);
 
             File.WriteAllBytes(Path.Combine(path, fileName), content);
+
+            return fileName;
+        }
+
+        public async Task<string> SaveVideoMediaAsync(string username, string submissionReferenceId, string formMediaReferenceID, string fileExtension, byte[] content, bool compress = false)
+        {
+            // No video encoder on the device: the captured video is kept as recorded, whether or not compression is asked for
+            var path = Path.Combine(root, CleanUserName(username), "media", submissionReferenceId);
+
+            var fileName = $"{formMediaReferenceID}.{(string.IsNullOrEmpty(fileExtension) ? "mp4" : fileExtension)}";
+
+            EnsurePath(path);
+
+            await File.WriteAllBytesAsync(Path.Combine(path, fileName), content);
 
             return fileName;
         }
@@ -567,6 +627,12 @@ namespace MitaNex.Mobile.Droid.Services
             catch
             {
             }
+        }
+
+        public void DeleteSyncfusionTempFiles()
+        {
+            // The image editor leaves its saved images in the pictures folders that ClearMyDocumentsFolder empties
+            ClearMyDocumentsFolder();
         }
 
         public string SaveClientLogoImage(string username, byte[] data)
