@@ -15,6 +15,8 @@ public class View
 
     public event EventHandler Click;
 
+    public event EventHandler<LongClickEventArgs> LongClick;
+
     public event EventHandler<FocusChangeEventArgs> FocusChange;
 
     public Context Context { get; }
@@ -69,6 +71,16 @@ public class View
         return true;
     }
 
+    public bool LongClickable { get; set; }
+
+    /// <summary>A press held on the view; true when a listener handled it.</summary>
+    public bool PerformLongClick()
+    {
+        var args = new LongClickEventArgs(true);
+        LongClick?.Invoke(this, args);
+        return LongClick != null && args.Handled;
+    }
+
     public bool RequestFocus()
     {
         if (!Enabled)
@@ -103,6 +115,16 @@ public class View
     protected virtual View FindViewTraversal(int id)
     {
         return id != 0 && Id == id ? this : null;
+    }
+
+    public class LongClickEventArgs : EventArgs
+    {
+        public LongClickEventArgs(bool handled)
+        {
+            Handled = handled;
+        }
+
+        public bool Handled { get; set; }
     }
 
     public class FocusChangeEventArgs : EventArgs

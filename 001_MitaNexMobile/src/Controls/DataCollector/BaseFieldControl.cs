@@ -299,10 +299,11 @@ public class BaseFieldControl : StackLayout
     }
 
     protected virtual View CreateFieldLabel(string fieldName, bool isMandatory, Style fieldNameLabelStyle = null,
-        double columnSpacing = 5)
+        double columnSpacing = 5, double pTopMargin = 0)
     {
         var gridLayout = new Grid
         {
+            Margin = new Thickness(0, pTopMargin, 0, 0),
             RowDefinitions =
             {
                 new RowDefinition { Height = GridLength.Auto },

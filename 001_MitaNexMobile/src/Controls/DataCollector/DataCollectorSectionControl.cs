@@ -1,3 +1,4 @@
+using MitaNex.Mobile.Effects;
 using MitaNex.Mobile.CustomEventArgs;
 using MitaNex.Mobile.Diagnostics;
 using MitaNex.Mobile.Models.Domain.Forms;
@@ -115,6 +116,8 @@ public class DataCollectorSectionControl : StackLayout
         {
             Command = new Command(() => HeaderTapped?.Invoke(this, EventArgs.Empty))
         });
+        _header.Effects.Add(new LongPressedEffect());
+        LongPressedEffect.SetCommand(_header, new Command(RaiseHeaderLongPressed));
 
         Children.Add(_header);
 
@@ -348,7 +351,7 @@ public class DataCollectorSectionControl : StackLayout
         {
             _fieldsHiddenWithSection.Remove(control);
 
-            if (await control.HideFieldForBranching() && !(isOnPageLoad && IsCalculated(control.Field)))
+            if (await control.HideFieldForBranching())
             {
                 changed = true;
             }

@@ -45,7 +45,7 @@ public class LocationFieldControl : BaseFieldControl
         grid.Add(CreateFieldLabel(locationField.FieldName, locationField.IsMandatory), 0, 0);
         grid.Add(CreateValueView(valueLabel), 0, 1);
         grid.Add(locationIcon, 1, 0);
-        grid.SetRowSpan(locationIcon, 2);
+        Grid.SetRowSpan(locationIcon, 2);
 
         var recognisers = !ReadOnly || locationField.HasValue
             ? new[] { new TapGestureRecognizer { Command = new Command(async () => await OnTapped()) } }

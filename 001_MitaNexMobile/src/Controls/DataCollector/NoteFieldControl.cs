@@ -18,7 +18,6 @@ public class NoteFieldControl : BaseFieldControl
         var valueLabel = new Label
         {
             LineBreakMode = LineBreakMode.TailTruncation,
-            MaxLines = 3,
             Style = Application.Current.Resources[ValueLabelStyleName] as Style
         };
 

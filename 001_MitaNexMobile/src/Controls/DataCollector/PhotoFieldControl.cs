@@ -53,7 +53,7 @@ public class PhotoFieldControl : BaseFieldControl
         grid.Add(CreateFieldLabel(photoField.FieldName, photoField.IsMandatory), 0, 0);
         grid.Add(CreateValueView(valueLabel), 0, 1);
         grid.Add(cameraIcon, 1, 0);
-        grid.SetRowSpan(cameraIcon, 2);
+        Grid.SetRowSpan(cameraIcon, 2);
 
         var recognisers = !ReadOnly || photoField.HasValue
             ? new[] { new TapGestureRecognizer { Command = new Command(async () => await OnTapped()) } }

@@ -989,7 +989,7 @@ public partial class DataCollectorSubmissionDetailPage : BasePage, IDisposable
     {
         if (ViewModel.IsBusy == false)
         {
-            ViewModel.PopulateDateCalculationFields(shouldUpdateOnSubmit: true, shouldUpdateOnResponse: false);
+            ViewModel.PopulateDateCalculationFields(isSubmit: true, todayOnly: false);
 
             DisableAllTimers();
 
@@ -1003,13 +1003,13 @@ public partial class DataCollectorSubmissionDetailPage : BasePage, IDisposable
             {
                 if (!await ViewModel.IsSubmissionComplete() && ViewModel.DataCollectorSubmission.IsLinkedAppChild)
                 {
-                    await ViewModel.Forward(forwardToUserId.Value, leaveAssigned: true);
+                    await ViewModel.Forward(forwardToUserId.Value, updateAssignedToOnly: true);
                 }
                 else
                 {
                     ViewModel.DataCollectorSubmission.Status = 1;
 
-                    await ViewModel.Forward(forwardToUserId.Value, leaveAssigned: false);
+                    await ViewModel.Forward(forwardToUserId.Value, updateAssignedToOnly: false);
                 }
             }
 

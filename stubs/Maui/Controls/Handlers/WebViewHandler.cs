@@ -1,14 +1,14 @@
-// Stand-in for MAUI: WebViewHandler, a WebView over an Android view (nothing is loaded headlessly).
+// Stand-in for MAUI: WebViewHandler, a WebView over an Android web view (nothing is loaded headlessly).
 namespace Microsoft.Maui.Handlers;
 
 public interface IWebViewHandler : IViewHandler
 {
     new IWebView VirtualView { get; }
 
-    new Android.Views.View PlatformView { get; }
+    new Android.Webkit.WebView PlatformView { get; }
 }
 
-public class WebViewHandler : ViewHandler<IWebView, Android.Views.View>, IWebViewHandler
+public class WebViewHandler : ViewHandler<IWebView, Android.Webkit.WebView>, IWebViewHandler
 {
     public static IPropertyMapper<IWebView, IWebViewHandler> Mapper = new PropertyMapper<IWebView, IWebViewHandler>();
 
@@ -22,5 +22,5 @@ public class WebViewHandler : ViewHandler<IWebView, Android.Views.View>, IWebVie
     {
     }
 
-    protected override Android.Views.View CreatePlatformView() => new(Android.App.Application.Context);
+    protected override Android.Webkit.WebView CreatePlatformView() => new(Android.App.Application.Context);
 }

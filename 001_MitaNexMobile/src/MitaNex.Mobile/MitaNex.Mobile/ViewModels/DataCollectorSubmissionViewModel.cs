@@ -933,7 +933,7 @@ public class DataCollectorSubmissionViewModel : BaseViewModel
     public async Task Forward(int forwardToUserId, bool updateAssignedToOnly = false)
     {
         await UserDatabase.ForwardDataCollectorSubmissionAsync(DataCollectorSubmission.DataCollectorSubmissionLocalReferenceID, forwardToUserId, updateAssignedToOnly);
-        await RootViewModel.RefreshRecordsInList(AppType.DataCollector, DataCollectorSubmission.DataCollectorID);
+        await RootViewModel.RefreshRecordsInList(AppType.DataCollector, DataCollectorSubmission.DataCollectorID, false);
 
         if (!_isLinkedAppChild)
             RootViewModel.InitiateSync(false, true);
@@ -1047,7 +1047,7 @@ public class DataCollectorSubmissionViewModel : BaseViewModel
                     IsSubmissionSaved = true;
                     retval = new DataCollectorSubmissionWithFields() { DataCollectorSubmission = DataCollectorSubmission, DataCollectorSubmissionFields = submmissionItems };
 
-                    await RootViewModel.RefreshRecordsInList(AppType.DataCollector, DataCollectorSubmission.DataCollectorID);
+                    await RootViewModel.RefreshRecordsInList(AppType.DataCollector, DataCollectorSubmission.DataCollectorID, false);
 
                     // Refreshing records updates the synchronisation status - we want that update to take priority
                     if (isSubmit || forwardToUserId != null)

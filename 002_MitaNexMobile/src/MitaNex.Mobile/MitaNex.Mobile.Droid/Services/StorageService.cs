@@ -557,11 +557,11 @@ namespace MitaNex.Mobile.Droid.Services
             System.Security.Cryptography.Rfc2898DeriveBytes derivedPassword = new System.Security.Cryptography.Rfc2898DeriveBytes("<DIAGNOSTICS_PASSWORD>", initVectorBytes);
 
             byte[] keyBytes = derivedPassword.GetBytes(256 / 8);
-            symmetricKey.BlockSize = 256;
+            symmetricKey.BlockSize = 128; // .NET's Rijndael supports only the AES block size (Android's took 256)
             symmetricKey.Mode = CipherMode.CBC;
             symmetricKey.Padding = PaddingMode.PKCS7;
 
-            return symmetricKey.CreateEncryptor(keyBytes, saltValueBytes);
+            return symmetricKey.CreateEncryptor(keyBytes, saltValueBytes[..16]);
         }
 
         public void ClearMyDocumentsFolder()

@@ -75,9 +75,9 @@ namespace MitaNex.Mobile.Models.Domain.Forms
 
         #region ISelectField
 
-        public override string TextValue => DataCollectorSubmissionField.SubmissionValue.GetSelectedOptionText();
+        public override string TextValue => OptionHelper.GetSelectedOptionText(DataCollectorSubmissionField.SubmissionValue);
 
-        public override string TextValueForEmail => DataCollectorSubmissionField.SubmissionValue.GetSelectedOptionText();
+        public override string TextValueForEmail => OptionHelper.GetSelectedOptionText(DataCollectorSubmissionField.SubmissionValue);
 
         public override string TextValueForSummary => HasValue ? Value.Title : string.Empty;
 

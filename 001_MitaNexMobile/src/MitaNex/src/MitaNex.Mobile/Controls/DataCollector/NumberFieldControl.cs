@@ -17,6 +17,8 @@ namespace MitaNex.Mobile.Controls.DataCollector
 
         public NoPaddingEntry TextEntry { get; private set; }
 
+        public Label Control { get; private set; }
+
         public NumberFieldControl(NumberField numberField, DataCollectorSubmissionViewModel viewModel, bool readOnly, Action<string, string> openToolTipPDFAction) : base(numberField, viewModel, readOnly, openToolTipPDFAction)
         {
             _numberField = numberField;
@@ -61,7 +63,7 @@ namespace MitaNex.Mobile.Controls.DataCollector
                     LineBreakMode = LineBreakMode.CharacterWrap
                 };
 
-                ConstructField([CreateFieldLabel(numberField.FieldName, numberField.IsMandatory), CreateValueView(Control)], numberField);
+                ConstructField([CreateFieldLabel(numberField.FieldName, numberField.IsMandatory), CreateValueView(Control)], null, numberField);
             }
         }
 

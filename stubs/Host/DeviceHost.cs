@@ -1,0 +1,355 @@
+// Stand-in for the Android host: the device the app runs on. It gives the app its storage, starts it through the
+// project's MainApplication, runs its main thread and turns the user's commands into taps, typing and answers.
+using System.Globalization;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Devices.Sensors;
+using MitaNex.Mobile;
+using MitaNex.Mobile.Helpers;
+using Mopups.Services;
+using Syncfusion.Maui.ImageEditor;
+using Syncfusion.Maui.ListView;
+
+namespace MitaNex.Host;
+
+public sealed class DeviceHost
+{
+    private int _reportedExceptions;
+
+    private DeviceHost()
+    {
+    }
+
+    public bool HasQuit => Application.Current?.IsQuitRequested ?? true;
+
+    /// <summary>
+    /// Starts the app as Android would. The app's storage lives under MITANEX_HOME (else ~/.mitanex) and the API it
+    /// uses is pointed at <paramref name="apiUrl"/> (the setting MITANEX_API_URL), never at the addresses the app names.
+    /// </summary>
+    public static DeviceHost Start(string apiUrl)
+    {
+        var home = Environment.GetEnvironmentVariable("MITANEX_HOME");
+        if (string.IsNullOrEmpty(home))
+        {
+            home = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".mitanex");
+            Environment.SetEnvironmentVariable("MITANEX_HOME", home);
+        }
+        // Android gives the app its own folder as ApplicationData: here it is under the device's storage too
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "files"));
+        Directory.CreateDirectory(Path.Combine(home, "files"));
+
+        if (!string.IsNullOrEmpty(apiUrl))
+        {
+            ApplicationVariable.AvailableAPIs[ApplicationVariable.UseAPI] = apiUrl.TrimEnd('/');
+        }
+
+        HeadlessMainThread.Attach();
+        new MainApplication(IntPtr.Zero, Android.Runtime.JniHandleOwnership.DoNotTransfer).OnCreate();
+
+        var device = new DeviceHost();
+        HeadlessMainThread.RunUntilIdle();
+        return device;
+    }
+
+    /// <summary>Runs one command and returns the screen after it (or what went wrong).</summary>
+    public string Execute(string commandLine)
+    {
+        string error = null;
+        try
+        {
+            Run(commandLine.Trim());
+        }
+        catch (HostCommandException ex)
+        {
+            error = ex.Message;
+        }
+        HeadlessMainThread.RunUntilIdle();
+        return (error == null ? string.Empty : $"! {error}\n") + Render();
+    }
+
+    public string Render()
+    {
+        var text = ScreenPrinter.Print(Application.Current);
+        var exceptions = HeadlessMainThread.UnhandledExceptions.Skip(_reportedExceptions).ToList();
+        _reportedExceptions += exceptions.Count;
+        foreach (var exception in exceptions)
+        {
+            text += $"crash: {exception.GetType().Name}: {exception.Message}\n";
+        }
+        return text;
+    }
+
+    private void Run(string commandLine)
+    {
+        var parts = commandLine.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        var command = parts[0].ToLowerInvariant();
+        var rest = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+
+        switch (command)
+        {
+            case "show":
+                break;
+            case "tap":
+                Tap(Find(rest));
+                break;
+            case "type":
+                var (name, value) = SplitFirst(rest);
+                Type(Find(name), value);
+                break;
+            case "complete":
+                Complete(Find(rest));
+                break;
+            case "item":
+                var (list, index) = SplitFirst(rest);
+                SelectItem(Find(list), ParseIndex(index));
+                break;
+            case "toolbar":
+                Toolbar(rest);
+                break;
+            case "swipe":
+                var (swipeList, swipeRest) = SplitFirst(rest);
+                var (row, text) = SplitFirst(swipeRest);
+                Swipe(Find(swipeList), ParseIndex(row), text);
+                break;
+            case "answer":
+                Answer(rest);
+                break;
+            case "back":
+                Back();
+                break;
+            case "pick":
+                HeadlessDevice.QueuePickedFile(Path.GetFullPath(rest));
+                break;
+            case "location":
+                var (latitude, longitude) = SplitFirst(rest);
+                HeadlessDevice.CurrentLocation = new Location(ParseNumber(latitude), ParseNumber(longitude));
+                break;
+            case "draw":
+                var (surface, points) = SplitFirst(rest);
+                Draw(Find(surface), points);
+                break;
+            case "wait":
+                HeadlessMainThread.RunFor((int)ParseNumber(rest));
+                break;
+            case "quit":
+                Application.Current.Quit();
+                break;
+            default:
+                throw new HostCommandException($"unknown command '{command}' (show, tap, type, complete, item, toolbar, swipe, answer, back, pick, location, draw, wait, quit)");
+        }
+    }
+
+    private static Element Find(string nameOrText)
+    {
+        if (string.IsNullOrEmpty(nameOrText))
+        {
+            throw new HostCommandException("which element? give its name or its text");
+        }
+        return ScreenPrinter.VisibleElements(Application.Current).FirstOrDefault(e => e.StyleId == nameOrText)
+            ?? ScreenPrinter.VisibleElements(Application.Current).FirstOrDefault(e => string.Equals(ScreenPrinter.TextOf(e), nameOrText, StringComparison.OrdinalIgnoreCase))
+            ?? throw new HostCommandException($"nothing named or showing '{nameOrText}' on the screen");
+    }
+
+    private static void Tap(Element element)
+    {
+        switch (element)
+        {
+            case Button button:
+                button.SendClicked();
+                return;
+            case ImageButton imageButton:
+                imageButton.SendClicked();
+                return;
+            case CheckBox checkBox:
+                checkBox.IsChecked = !checkBox.IsChecked;
+                return;
+            case Switch toggle:
+                toggle.IsToggled = !toggle.IsToggled;
+                return;
+        }
+
+        for (var current = element; current != null && current is not Page; current = current.Parent)
+        {
+            if (current is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            {
+                foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
+                {
+                    recognizer.SendTapped(view);
+                }
+                return;
+            }
+            if (current.Parent is ListView or CollectionView or SfListView)
+            {
+                SelectItem(current.Parent, RowIndex(current.Parent, current));
+                return;
+            }
+        }
+        throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' does not respond to a tap");
+    }
+
+    private static void Type(Element element, string text)
+    {
+        switch (element)
+        {
+            case InputView input:
+                input.Text = text;
+                break;
+            case SearchBar searchBar:
+                searchBar.Text = text;
+                break;
+            case Picker picker:
+                var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
+                picker.SelectedIndex = index >= 0 ? index : throw new HostCommandException($"'{text}' is not one of {string.Join(", ", picker.Items)}");
+                break;
+            default:
+                throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' does not take typing");
+        }
+    }
+
+    private static void Complete(Element element)
+    {
+        switch (element)
+        {
+            case Entry entry:
+                entry.SendCompleted();
+                break;
+            case Editor editor:
+                editor.SendCompleted();
+                break;
+            case SearchBar searchBar:
+                searchBar.OnSearchButtonPressed();
+                break;
+            default:
+                throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' cannot be completed");
+        }
+    }
+
+    private static void SelectItem(Element list, int index)
+    {
+        var rows = ScreenPrinter.Rows(list);
+        if (index < 0 || index >= rows.Count)
+        {
+            throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' has no item {index} ({rows.Count} items)");
+        }
+        switch (list)
+        {
+            case ListView listView:
+                listView.NotifyRowTapped(index);
+                break;
+            case CollectionView collectionView:
+                collectionView.SelectedItem = collectionView.ItemsSource.Cast<object>().ElementAt(index);
+                break;
+            case SfListView sfListView:
+                sfListView.SimulateTap(index);
+                break;
+            case Picker picker:
+                picker.SelectedIndex = index;
+                break;
+            default:
+                throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' is not a list");
+        }
+    }
+
+    private static int RowIndex(Element list, Element row)
+    {
+        var rows = ScreenPrinter.Rows(list);
+        for (var i = 0; i < rows.Count; i++)
+        {
+            if (ReferenceEquals(rows[i], row) || ScreenPrinter.Descendants(rows[i]).Contains(row))
+            {
+                return i;
+            }
+        }
+        throw new HostCommandException("that row is not in its list");
+    }
+
+    private static void Swipe(Element list, int index, string text)
+    {
+        var rows = ScreenPrinter.Rows(list);
+        if (index < 0 || index >= rows.Count)
+        {
+            throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' has no item {index}");
+        }
+        var swipeView = ScreenPrinter.Descendants(rows[index]).Prepend(rows[index]).OfType<SwipeView>().FirstOrDefault()
+            ?? throw new HostCommandException($"item {index} cannot be swiped");
+        var items = new[] { swipeView.LeftItems, swipeView.RightItems, swipeView.TopItems, swipeView.BottomItems }
+            .Where(i => i != null).SelectMany(i => i);
+        foreach (var item in items)
+        {
+            switch (item)
+            {
+                case SwipeItem swipeItem when string.Equals(swipeItem.Text, text, StringComparison.OrdinalIgnoreCase):
+                    swipeItem.OnInvoked();
+                    return;
+                case SwipeItemView itemView when ScreenPrinter.Descendants(itemView).Any(e => string.Equals(ScreenPrinter.TextOf(e), text, StringComparison.OrdinalIgnoreCase)):
+                    itemView.OnInvoked();
+                    return;
+            }
+        }
+        throw new HostCommandException($"item {index} has no swipe action '{text}'");
+    }
+
+    private static void Toolbar(string text)
+    {
+        var item = ScreenPrinter.VisibleContentPages(Application.Current).SelectMany(p => p.ToolbarItems)
+            .FirstOrDefault(t => string.Equals(t.Text, text, StringComparison.OrdinalIgnoreCase))
+            ?? throw new HostCommandException($"no toolbar item '{text}'");
+        item.SendClicked();
+    }
+
+    private static void Answer(string text)
+    {
+        var dialog = HeadlessScreen.Dialogs.FirstOrDefault() ?? throw new HostCommandException("no alert is waiting for an answer");
+        if (!dialog.Answer(text))
+        {
+            throw new HostCommandException($"'{text}' does not answer {dialog}");
+        }
+    }
+
+    private static void Back()
+    {
+        var popup = MopupService.Instance.PopupStack.LastOrDefault();
+        if (popup != null)
+        {
+            popup.SendBackButtonPressed();
+            return;
+        }
+        Application.Current.VisiblePages.FirstOrDefault()?.SendBackButtonPressed();
+    }
+
+    private static void Draw(Element element, string points)
+    {
+        if (element is not SfImageEditor editor)
+        {
+            throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' is not a drawing surface");
+        }
+        editor.AddPenStroke(points.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p =>
+        {
+            var xy = p.Split(',');
+            return new Point(ParseNumber(xy[0]), ParseNumber(xy[1]));
+        }).ToList());
+    }
+
+    private static (string first, string rest) SplitFirst(string text)
+    {
+        var parts = text.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        return (parts.Length > 0 ? parts[0] : string.Empty, parts.Length > 1 ? parts[1].Trim() : string.Empty);
+    }
+
+    private static int ParseIndex(string text)
+    {
+        return int.TryParse(text, out var index) ? index : throw new HostCommandException($"'{text}' is not an item number");
+    }
+
+    private static double ParseNumber(string text)
+    {
+        return double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value) ? value : throw new HostCommandException($"'{text}' is not a number");
+    }
+}
+
+public sealed class HostCommandException : Exception
+{
+    public HostCommandException(string message) : base(message)
+    {
+    }
+}
