@@ -1,6 +1,9 @@
 // Stand-in for the Android host: the device the app runs on. It gives the app its storage, starts it through the
 // project's MainApplication, runs its main thread and turns the user's commands into taps, typing and answers.
 using System.Globalization;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Graphics;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Devices.Sensors;
@@ -41,6 +44,15 @@ public sealed class DeviceHost
         if (!string.IsNullOrEmpty(apiUrl))
         {
             ApplicationVariable.AvailableAPIs[ApplicationVariable.UseAPI] = apiUrl.TrimEnd('/');
+        }
+
+        // a new device: nothing left on the screen or in the main thread from an earlier run in this process
+        HeadlessMainThread.Reset();
+        HeadlessScreen.Reset();
+        HeadlessDevice.Reset();
+        foreach (var popup in MopupService.Instance.PopupStack)
+        {
+            MopupService.Instance.RemovePageAsync(popup);
         }
 
         HeadlessMainThread.Attach();
@@ -193,9 +205,6 @@ public sealed class DeviceHost
         {
             case InputView input:
                 input.Text = text;
-                break;
-            case SearchBar searchBar:
-                searchBar.Text = text;
                 break;
             case Picker picker:
                 var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));

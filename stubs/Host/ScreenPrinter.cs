@@ -1,6 +1,8 @@
 // Stand-in for the Android host's display: nothing is drawn, so the screen is listed as text — each visible page,
 // its named elements with their text or value, list items, toolbar items, popups, alerts waiting for an answer, toasts.
 using System.Text;
+using Microsoft.Maui;
+using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Maps;
 using Mopups.Services;
 using Syncfusion.Maui.ImageEditor;
@@ -84,7 +86,6 @@ public static class ScreenPrinter
             Label label => label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text,
             Button button => button.Text,
             InputView input => input.Text,
-            SearchBar searchBar => searchBar.Text,
             _ => null
         };
     }
@@ -170,10 +171,10 @@ public static class ScreenPrinter
             case Entry entry:
                 var shown = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text;
                 return $"{name}entry {Quote(shown)}{(string.IsNullOrEmpty(entry.Placeholder) ? string.Empty : $" (placeholder {Quote(entry.Placeholder)})")}";
-            case InputView input:
-                return $"{name}text box {Quote(input.Text)}";
             case SearchBar searchBar:
                 return $"{name}search {Quote(searchBar.Text)}";
+            case InputView input:
+                return $"{name}text box {Quote(input.Text)}";
             case Picker picker:
                 return $"{name}picker {Quote(picker.SelectedItem?.ToString())} of {string.Join(", ", picker.Items)}";
             case CheckBox checkBox:

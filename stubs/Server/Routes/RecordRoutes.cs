@@ -97,7 +97,7 @@ internal static class RecordRoutes
         return $"{request.Scheme}://{request.Host}{request.PathBase}{request.Path}{QueryString.Create(query)}";
     }
 
-    private static DateTime ParseUtc(string text)
+    public static DateTime ParseUtc(string text)
     {
         // A '+' of an offset typed unescaped in a URL arrives as a space
         return DateTime.TryParse(text.Replace(' ', '+'), CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out var value)

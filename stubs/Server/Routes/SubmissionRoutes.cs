@@ -75,6 +75,32 @@ internal static class SubmissionRoutes
         api.MapPut("/FormMedia", async (HttpContext context) => UpdateMedia(store, context.CurrentUser(), await ApiJson.ReadAsync<FormMediaUpdateRequestModel>(context.Request)));
         api.MapPatch("/FormMedia", async (HttpContext context) => UpdateMedia(store, context.CurrentUser(), await ApiJson.ReadAsync<FormMediaUpdateRequestModel>(context.Request)));
 
+        // For each primary form the user may use, whether they have sent a record to it since ?fromDateTime= (the start of their day)
+        api.MapGet("/PrimaryAppSubmissionStatus", (HttpContext context) =>
+        {
+            var since = RecordRoutes.ParseUtc(context.Request.Query["fromDateTime"].ToString());
+            lock (store.Gate)
+            {
+                var user = context.CurrentUser();
+                var sent = store["FormSubmissions"].VisibleTo(user)
+                    .Where(e => e.Matches("CreatedBy", user.UserId.ToString()) || e.As<FormSubmissionModel>().ModifiedBy == user.UserId)
+                    .Select(e => e.As<FormSubmissionModel>())
+                    .Where(s => !s.IsDeleted && (s.CompletedTimeStamp ?? s.UploadedTimeStamp).UtcDateTime >= since)
+                    .ToList();
+                var statuses = store["Forms"].VisibleTo(user)
+                    .Select(e => e.As<FormModel>())
+                    .Where(f => f.PrimaryDataCollector)
+                    .Select(f => new PrimaryAppSubmissionStatusModel
+                    {
+                        FormId = f.FormId,
+                        FormReferenceId = f.FormReferenceId,
+                        HasSubmittedEntryToday = sent.Any(s => s.FormId == f.FormId)
+                    })
+                    .ToList();
+                return ApiJson.Ok(new { Results = statuses });
+            }
+        });
+
         api.MapGet("/MediaFiles", (HttpContext context) =>
         {
             var mediaReference = context.Request.Query["mediaReferenceId"].ToString();

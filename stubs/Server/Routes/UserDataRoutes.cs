@@ -133,6 +133,25 @@ internal static class UserDataRoutes
                 return ApiJson.Ok(assignment);
             }
         });
+
+        // A user may take a library off their own list; taking it from others needs the right to assign apps
+        api.MapDelete("/DocumentDistributorAssignments", async (HttpContext context) =>
+        {
+            var assignment = await ApiJson.ReadAsync<DocumentDistributorAssignmentRequestModel>(context.Request);
+            lock (store.Gate)
+            {
+                var user = context.CurrentUser();
+                if (assignment.UserId != user.UserId)
+                {
+                    RequireAssigner(store, user, assignment.UserId);
+                }
+                var removed = store["DocumentDistributorAssignments"].Entries
+                    .RemoveAll(e => e.Matches("UserId", assignment.UserId.ToString()) && e.Matches("DocumentDistributorId", assignment.DocumentDistributorId.ToString()));
+                return removed == 0
+                    ? ApiJson.Message(StatusCodes.Status404NotFound, $"User {assignment.UserId} is not assigned to document library {assignment.DocumentDistributorId}")
+                    : ApiJson.Message(StatusCodes.Status200OK, "Removed from the document library");
+            }
+        });
     }
 
     /// <summary>Stores the user's record, replacing the one with the same key.</summary>

@@ -163,5 +163,11 @@ namespace MitaNex.Mobile.Sync
             }
             return source;
         }
+
+        /// A status named after a process with nothing recorded yet, for others to be added to
+        public static implicit operator SyncStatus(string processName)
+        {
+            return new SyncStatus(processName);
+        }
     }
 }

@@ -530,7 +530,7 @@ namespace MitaNex.Mobile.Sync
 
                 var downloadsCount = 0;
                 var tracker = DependencyService.Get<ISyncProgressTracker>();
-                tracker.IncrementTaskCount();
+                tracker.IncrementTaskCount(1);
 
                 foreach (var documentQueue in pendingDocs)
                 {
@@ -623,7 +623,7 @@ namespace MitaNex.Mobile.Sync
                             }
 
                             if (!cancellationTokenSource.IsCancellationRequested &&
-                                (IsAllDocsSyncRunning || IsFullSyncRunning))
+                                !(IsAllDocsSyncRunning || IsFullSyncRunning))
                             { // If the documents screen is waiting for the document, we don't want to start a full sync
                               // However if it isn't waiting, for whatever reason, then this picks it up anyway
                                 result += await FirstDocumentSyncPhaseAsync(cancellationTokenSource.Token);
@@ -631,7 +631,7 @@ namespace MitaNex.Mobile.Sync
                             result += await CompleteSyncQueueAsync(cancellationTokenSource.Token);
                         });
 
-                    await task;
+                    await task.Unwrap();
                 }
                 catch (Exception e)
                 {

@@ -616,7 +616,7 @@ public class AppListViewModel : BaseViewModel
     /// This method is called once the database has been updated
     /// It does not access the server
     /// </summary>
-    public async Task RefreshRecordsInList(AppType appType, int id, bool isDeletedApp)
+    public async Task RefreshRecordsInList(AppType appType, int id, bool isDeletedApp = false)
     {
         if (((appType == AppType.Alert && CurrentOpenApp?.AppType == AppType.Alert)
              || (appType == AppType.UnreadDocument && CurrentOpenApp?.AppType == AppType.UnreadDocument)

@@ -44,6 +44,11 @@ public class BaseViewModel : ObservableObject
 
     public bool HasInternetConnection => Connectivity.NetworkAccess == NetworkAccess.Internet;
 
+    /// <summary>
+    /// On an Android tablet the app is a flyout: pages show their own header instead of the navigation bar.
+    /// </summary>
+    public bool IsAndroidFlyout => DeviceInfo.Platform == DevicePlatform.Android && DeviceInfo.Idiom != DeviceIdiom.Phone;
+
     #endregion
 
     #region Methods

@@ -731,7 +731,7 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
 
     public async Task ForwardSubmission(string localReferenceId, int forwardToUserId)
     {
-        await UserDatabase.ForwardDataCollectorSubmissionAsync(localReferenceId, forwardToUserId, syncImmediately: false);
+        await UserDatabase.ForwardDataCollectorSubmissionAsync(localReferenceId, forwardToUserId);
 
         var appType = IsInbox ? AppType.Inbox : AppType.DataCollector;
         await RootViewModel.RefreshRecordsInList(appType, AppId);
@@ -959,10 +959,7 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
 
     private async Task ViewProperties(DataCollectorSubmissionItem source)
     {
-        DataCollectorPropertiesPage page = new()
-        {
-            BindingContext = source
-        };
+        DataCollectorPropertiesPage page = new(new DataCollectorPropertiesPageViewModel(source));
 
         if (DeviceInfo.Idiom == DeviceIdiom.Phone)
         {
@@ -982,7 +979,7 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
 
     public async Task DeleteSubmission(int submissionID)
     {
-        await this.UserDatabase.HideSubmissionByIDAsync(submissionID);
+        await this.UserDatabase.HideSubmissionByIDAsync(submissionID, syncedOnly: true);
         this.Refresh();
     }
 

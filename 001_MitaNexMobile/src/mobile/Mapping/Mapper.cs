@@ -813,6 +813,24 @@ namespace MitaNex.Mobile.Mapping
                 });
         }
 
+        // A document fetched on its own (api/Documents), e.g. opened before its library's files were downloaded
+        public static IEnumerable<Models.Database.DocumentDistributorDocument> ToDocumentDistributorDocumentModel(Models.API.ResponseModel.FolderDocument document, string fileName, string documentDistributorReferenceId)
+        {
+            if (document == null)
+            {
+                return Enumerable.Empty<Models.Database.DocumentDistributorDocument>();
+            }
+
+            var documentDistributorReferenceID = string.IsNullOrEmpty(documentDistributorReferenceId)
+                ? document.DocumentDistributorReferenceId
+                : Guid.Parse(documentDistributorReferenceId);
+
+            var databaseDocument = ToDatabase(document, documentDistributorReferenceID);
+            databaseDocument.FileName = fileName;
+
+            return new[] { databaseDocument };
+        }
+
         public static DocumentDistributor ToDatabase(Models.API.ResponseModel.DocumentDistributorModel documentDistributor)
         {
             if (documentDistributor == null)

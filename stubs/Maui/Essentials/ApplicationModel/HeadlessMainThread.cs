@@ -2,6 +2,7 @@
 // attaches to it and runs its queue. Work posted from any thread, awaited continuations of main-thread code
 // (through the SynchronizationContext) and dispatcher timers all run there, one at a time.
 using System.Diagnostics;
+using System.Net.Http;
 
 namespace Microsoft.Maui.ApplicationModel;
 
@@ -12,6 +13,13 @@ public static class HeadlessMainThread
     private static readonly List<HeadlessTimer> _timers = new();
     private static readonly AutoResetEvent _signal = new(false);
     private static int _mainThreadId = -1;
+    private static int _requestsInFlight;
+
+    static HeadlessMainThread()
+    {
+        // what the app is still loading from the network keeps the device busy
+        DiagnosticListener.AllListeners.Subscribe(new HttpRequestObserver());
+    }
 
     /// <summary>Exceptions that escaped a work item (in MAUI they would crash the app).</summary>
     public static List<Exception> UnhandledExceptions { get; } = new();
@@ -117,9 +125,13 @@ public static class HeadlessMainThread
         var quiet = Stopwatch.StartNew();
         while (total.ElapsedMilliseconds < maxMs)
         {
-            if (RunPending())
+            if (RunPending() || Volatile.Read(ref _requestsInFlight) > 0)
             {
                 quiet.Restart();
+                if (Volatile.Read(ref _requestsInFlight) > 0)
+                {
+                    _signal.WaitOne(TimeSpan.FromMilliseconds(10));
+                }
                 continue;
             }
             var left = quietMs - quiet.ElapsedMilliseconds;
@@ -194,6 +206,37 @@ public static class HeadlessMainThread
                 UnhandledExceptions.Add(ex);
             }
             Console.Error.WriteLine($"[main thread] unhandled exception: {ex}");
+        }
+    }
+
+    private sealed class HttpRequestObserver : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    {
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+            {
+                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut", StringComparison.Ordinal));
+            }
+        }
+
+        public void OnNext(KeyValuePair<string, object> value)
+        {
+            if (value.Key == "System.Net.Http.HttpRequestOut.Start")
+            {
+                Interlocked.Increment(ref _requestsInFlight);
+            }
+            else if (value.Key == "System.Net.Http.HttpRequestOut.Stop")
+            {
+                Interlocked.Decrement(ref _requestsInFlight);
+            }
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
         }
     }
 

@@ -1,3 +1,4 @@
+using MitaNex.Mobile.Mapping;
 using MDatabase = MitaNex.Mobile.Models.Database;
 using MDomain = MitaNex.Mobile.Models.Domain;
 

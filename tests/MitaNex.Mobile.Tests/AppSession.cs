@@ -1,0 +1,63 @@
+extern alias server;
+using Microsoft.Maui.ApplicationModel;
+using MitaNex.Host;
+using ServerHost = server::MitaNex.Server.ServerHost;
+
+namespace MitaNex.Mobile.Tests;
+
+/// <summary>
+/// The server replacement on 127.0.0.1 and the app started by the console host on a new device, driven with the host's commands.
+/// </summary>
+public sealed class AppSession : IDisposable
+{
+    private AppSession(ServerHost server, DeviceHost device, string home)
+    {
+        Server = server;
+        Device = device;
+        Home = home;
+    }
+
+    public ServerHost Server { get; }
+
+    public DeviceHost Device { get; }
+
+    public string Home { get; }
+
+    public static AppSession Start(string seedPath = null)
+    {
+        var server = ServerHost.StartAsync("http://127.0.0.1:0", seedPath).GetAwaiter().GetResult();
+        var home = Directory.CreateTempSubdirectory("mitanex-device-").FullName;
+        Environment.SetEnvironmentVariable("MITANEX_HOME", home);
+        return new AppSession(server, DeviceHost.Start(server.ApiUrl), home);
+    }
+
+    /// <summary>Runs the commands as a user types them to the host; returns the screen after the last one.</summary>
+    public string Run(params string[] commands)
+    {
+        var screen = string.Empty;
+        foreach (var command in commands)
+        {
+            screen = Device.Execute(command);
+            Assert.DoesNotContain("crash:", screen);
+        }
+        return screen;
+    }
+
+    public string SignIn(string user = "jane.smith", string password = "Field2026!")
+    {
+        return Run($"type UsernameEntry {user}", $"type PasswordEntry {password}", "tap SignInButton", "answer OK");
+    }
+
+    /// <summary>Waits for the app's own work, letting its main thread run meanwhile (as the device would).</summary>
+    public T Wait<T>(Task<T> task)
+    {
+        Assert.True(HeadlessMainThread.RunUntil(() => task.IsCompleted), "the app did not finish in time");
+        return task.GetAwaiter().GetResult();
+    }
+
+    public void Dispose()
+    {
+        Device.Execute("quit");
+        Task.Run(() => Server.DisposeAsync().AsTask()).GetAwaiter().GetResult();
+    }
+}

@@ -1,0 +1,62 @@
+using MitaNex.Mobile.Helpers;
+using MitaNex.Mobile.Repository;
+
+namespace MitaNex.Mobile.Tests;
+
+[Collection("App")]
+public class SignInTests
+{
+    [Fact]
+    public void The_right_password_opens_the_home_page_and_remembers_the_user()
+    {
+        using var session = AppSession.Start();
+
+        var screen = session.SignIn();
+
+        Assert.Contains("== page MainPagePhone", screen);
+        Assert.Contains("Site Inspection", screen);
+        Assert.Equal("jane.smith", ApplicationVariable.LastSuccessfulLogin.UserName);
+        var configuration = session.Wait(DependencyService.Get<IDatabaseService>().Database.ReadConfigurationAsync());
+        Assert.Equal("jane.smith", configuration.UserLoginName);
+        Assert.False(string.IsNullOrEmpty(configuration.UserToken));
+    }
+
+    [Fact]
+    public void A_wrong_password_shows_the_servers_message_and_clears_the_password()
+    {
+        using var session = AppSession.Start();
+
+        var screen = session.Run("type UsernameEntry jane.smith", "type PasswordEntry wrong-password", "tap SignInButton");
+
+        Assert.Contains("== page LoginPage", screen);
+        Assert.Contains("message: Incorrect username or password", screen);
+        Assert.Contains("[PasswordEntry] entry \"\"", screen);
+    }
+
+    [Fact]
+    public void Signing_in_without_a_password_asks_for_the_credentials()
+    {
+        using var session = AppSession.Start();
+
+        var screen = session.Run("type UsernameEntry jane.smith", "tap SignInButton");
+
+        Assert.Contains("alert: \"User Authentication\"", screen);
+        Assert.DoesNotContain("MainPagePhone", session.Run("answer Dismiss"));
+    }
+
+    [Fact]
+    public void An_unsupported_app_version_is_told_to_upgrade_and_cannot_sign_in()
+    {
+        var seed = Path.Combine(AppContext.BaseDirectory, "Data", "seed-minimum-3.json");
+        File.WriteAllText(seed, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json"))
+            .Replace("\"MinimumVersion\": \"2.0.0\"", "\"MinimumVersion\": \"3.0.0\"").Replace("\"LatestVersion\": \"2.26.8\"", "\"LatestVersion\": \"3.0.0\""));
+        using var session = AppSession.Start(seed);
+
+        Assert.Contains("please update", session.Run("show"));
+
+        var screen = session.Run("answer OK", "type UsernameEntry jane.smith", "type PasswordEntry Field2026!", "tap SignInButton");
+
+        Assert.Contains("not supported", screen);
+        Assert.Contains("== page LoginPage", screen);
+    }
+}
