@@ -13,7 +13,8 @@ namespace MitaNex.Host;
 
 public static class ScreenPrinter
 {
-    public static string Print(Application application)
+    /// <summary>The screen as text; toasts are listed once unless <paramref name="keepMessages"/>.</summary>
+    public static string Print(Application application, bool keepMessages = false)
     {
         var screen = new StringBuilder();
         if (application == null)
@@ -37,7 +38,10 @@ public static class ScreenPrinter
         {
             screen.AppendLine($"message: {message}");
         }
-        HeadlessScreen.ClearMessages();
+        if (!keepMessages)
+        {
+            HeadlessScreen.ClearMessages();
+        }
         if (application.IsQuitRequested)
         {
             screen.AppendLine("(the app has quit)");

@@ -45,7 +45,10 @@ public sealed class AppSession : IDisposable
 
     public string SignIn(string user = "jane.smith", string password = "Field2026!")
     {
-        return Run($"type UsernameEntry {user}", $"type PasswordEntry {password}", "tap SignInButton", "answer OK");
+        Run($"type UsernameEntry {user}", $"type PasswordEntry {password}", "tap SignInButton");
+        // the home page syncs with the server as it opens: let it finish as a user would wait for it
+        Assert.True(HeadlessMainThread.RunUntil(() => !ScreenPrinter.Print(Application.Current, keepMessages: true).Contains("(working...)")), "the first sync did not finish");
+        return Run("answer OK");
     }
 
     /// <summary>Waits for the app's own work, letting its main thread run meanwhile (as the device would).</summary>
