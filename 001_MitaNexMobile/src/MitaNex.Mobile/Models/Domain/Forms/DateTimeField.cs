@@ -1,6 +1,5 @@
 using MitaNex.Mobile.Controls.DataCollector;
 using MitaNex.Mobile.Interfaces;
-using MitaNex.Mobile.Interfaces.Fields;
 using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models.Database.Base;
 using MitaNex.Mobile.ViewModels;
@@ -8,81 +7,24 @@ using MitaNex.Mobile.ViewModels;
 namespace MitaNex.Mobile.Models.Domain.Forms;
 
 [Serializable]
-public class DateTimeField : Field, IDateField
+public class DateTimeField : DateValueField
 {
-    private DateTime? _clonedValue;
-    private DateTime? _value;
-
     public DateTimeField(DataCollectorField dataCollectorField, DataCollectorFieldValidationBase validation, string dataCollectorSubmissionReferenceID, string sectionInstanceID)
-        : base(dataCollectorField, dataCollectorSubmissionReferenceID, sectionInstanceID)
+        : base(dataCollectorField, validation, dataCollectorSubmissionReferenceID, sectionInstanceID)
     {
-        Validation = validation as DataCollectorFieldDateValidation;
     }
 
     public DateTimeField(DataCollectorField dataCollectorField, DataCollectorFieldValidationBase validation, DataCollectorSubmissionField dataCollectorSubmissionField)
-        : base(dataCollectorField, dataCollectorSubmissionField)
+        : base(dataCollectorField, validation, dataCollectorSubmissionField)
     {
-        Validation = validation as DataCollectorFieldDateValidation;
-        _value = ParseSubmissionValue(dataCollectorSubmissionField.SubmissionValue);
     }
 
     public DateTimeField(DateTimeField field)
         : base(field)
     {
-        _value = field._value;
-        _clonedValue = field._clonedValue;
-        Validation = field.Validation != null
-            ? new DataCollectorFieldDateValidation
-            {
-                AfterOffsetInDays = field.Validation.AfterOffsetInDays,
-                BeforeOffsetInDays = field.Validation.BeforeOffsetInDays,
-                UniqueKey = field.Validation.UniqueKey,
-                DataCollectorFieldReferenceID = field.Validation.DataCollectorFieldReferenceID
-            }
-            : null;
     }
-
-    public DataCollectorFieldDateValidation Validation { get; set; }
-
-    public DateTime? Value
-    {
-        get => _value;
-        set
-        {
-            var dateTime = value.HasValue ? TrimSeconds(value.Value) : (DateTime?)null;
-
-            if (_value != dateTime)
-            {
-                _value = dateTime;
-                IsDirty = true;
-                OnPropertyChanged();
-            }
-        }
-    }
-
-    public DateTime LastChanged => DataCollectorSubmissionField.ClientUpdatedTimeStamp;
 
     public override string TextValueForSummary => HasValue ? Value.Value.ToString("g") : string.Empty;
-
-    public override bool HasValue => _value.HasValue;
-
-    public override bool IsValid
-    {
-        get
-        {
-            if (!HasValue || Validation == null)
-            {
-                return base.IsValid;
-            }
-
-            var reference = LastChanged.Date;
-
-            return (!Validation.BeforeOffsetInDays.HasValue || Value.Value.Date >= reference.AddDays(-Validation.BeforeOffsetInDays.Value))
-                && (!Validation.AfterOffsetInDays.HasValue || Value.Value.Date <= reference.AddDays(Validation.AfterOffsetInDays.Value));
-        }
-    }
-
-    public void ResetFlags() => IsDirty = false;
 
     public override Field Clone(string sectionInstanceID, bool copyValue)
     {
@@ -90,29 +32,11 @@ public class DateTimeField : Field, IDateField
 
         if (DataCollectorField.IsCopyable && copyValue)
         {
-            field._clonedValue = _value;
+            field._clonedValue = Value;
         }
 
         return field;
     }
-
-    public override bool SetValueFromCloneIfExists()
-    {
-        if (!HasValue && _clonedValue.HasValue)
-        {
-            Value = _clonedValue;
-            _clonedValue = null;
-            return true;
-        }
-
-        return false;
-    }
-
-    public override string NewSubmissionValue() => Value?.ToString("s", CultureInfo.InvariantCulture);
-
-    public override void ClearValue() => Value = null;
-
-    public override void SetValue(object value) => Value = value as DateTime?;
 
     public override void SetValueFromField(Field field)
     {
@@ -129,24 +53,6 @@ public class DateTimeField : Field, IDateField
 
     public override Field DeepClone() => new DateTimeField(this);
 
-    private static DateTime TrimSeconds(DateTime value)
-    {
-        return new DateTime(value.Year, value.Month, value.Day, value.Hour, value.Minute, 0, value.Kind);
-    }
-
-    private static DateTime? ParseSubmissionValue(string submissionValue)
-    {
-        if (string.IsNullOrEmpty(submissionValue))
-        {
-            return null;
-        }
-
-        if (DateTime.TryParseExact(submissionValue, "s", CultureInfo.InvariantCulture, DateTimeStyles.None, out var value)
-            || DateTime.TryParse(submissionValue, CultureInfo.InvariantCulture, DateTimeStyles.None, out value))
-        {
-            return value;
-        }
-
-        return null;
-    }
+    /// <summary>Date-times are kept to the minute.</summary>
+    protected override DateTime Normalise(DateTime value) => new(value.Year, value.Month, value.Day, value.Hour, value.Minute, 0, value.Kind);
 }
