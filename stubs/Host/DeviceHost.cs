@@ -17,7 +17,11 @@ namespace MitaNex.Host;
 
 public sealed class DeviceHost
 {
+    private static readonly string[] _commandsWhileDialogWaits = { "answer", "show", "wait", "back", "quit" };
     private int _reportedExceptions;
+    private int _reportedEmails;
+    private int _reportedShares;
+    private int _reportedLinks;
 
     private DeviceHost()
     {
@@ -43,7 +47,10 @@ public sealed class DeviceHost
 
         if (!string.IsNullOrEmpty(apiUrl))
         {
-            ApplicationVariable.AvailableAPIs[ApplicationVariable.UseAPI] = apiUrl.TrimEnd('/');
+            foreach (var api in ApplicationVariable.AvailableAPIs.Keys.ToList())
+            {
+                ApplicationVariable.AvailableAPIs[api] = apiUrl.TrimEnd('/');
+            }
         }
 
         // a new device: nothing left on the screen or in the main thread from an earlier run in this process
@@ -75,6 +82,10 @@ public sealed class DeviceHost
         {
             error = ex.Message;
         }
+        catch (Exception ex)
+        {
+            error = $"{ex.GetType().Name}: {ex.Message}";
+        }
         HeadlessMainThread.RunUntilIdle();
         return (error == null ? string.Empty : $"! {error}\n") + Render();
     }
@@ -88,6 +99,29 @@ public sealed class DeviceHost
         {
             text += $"crash: {exception.GetType().Name}: {exception.Message}\n";
         }
+        // what the app handed to other apps, shown once as the other app opens
+        foreach (var email in HeadlessDevice.SentEmails.Skip(_reportedEmails))
+        {
+            var parts = new[]
+            {
+                email.To.Count > 0 ? $"to {string.Join(", ", email.To)}" : null,
+                $"subject \"{email.Subject}\"",
+                email.Body?.Split('\n').FirstOrDefault(l => !string.IsNullOrWhiteSpace(l)) is { } body ? $"body \"{body.Trim()}\"" : null,
+                email.Attachments.Count > 0 ? $"attachments {string.Join(", ", email.Attachments.Select(a => Path.GetFileName(a.FullPath)))}" : null,
+            };
+            text += $"email: {string.Join(", ", parts.Where(p => p != null))}\n";
+            _reportedEmails++;
+        }
+        foreach (var share in HeadlessDevice.SharedItems.Skip(_reportedShares))
+        {
+            text += $"share: \"{share.Title}\" {(share is Microsoft.Maui.ApplicationModel.DataTransfer.ShareFileRequest { File: { } file } ? Path.GetFileName(file.FullPath) : string.Empty)}\n";
+            _reportedShares++;
+        }
+        foreach (var link in HeadlessDevice.OpenedUris.Skip(_reportedLinks))
+        {
+            text += $"link: {link}\n";
+            _reportedLinks++;
+        }
         return text;
     }
 
@@ -96,6 +130,12 @@ public sealed class DeviceHost
         var parts = commandLine.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
         var command = parts[0].ToLowerInvariant();
         var rest = parts.Length > 1 ? parts[1].Trim() : string.Empty;
+        // a dialog on a phone takes every touch until it is answered or dismissed
+        var dialog = HeadlessScreen.Dialogs.FirstOrDefault();
+        if (dialog != null && !_commandsWhileDialogWaits.Contains(command))
+        {
+            throw new HostCommandException($"the {dialog.Kind.ToLowerInvariant()} \"{dialog.Title?.Trim()}\" is waiting: answer it or go back");
+        }
 
         switch (command)
         {
@@ -104,9 +144,12 @@ public sealed class DeviceHost
             case "tap":
                 Tap(Find(rest));
                 break;
+            case "longpress":
+                LongPress(Find(rest));
+                break;
             case "type":
-                var (name, value) = SplitFirst(rest);
-                Type(Find(name), value);
+                var (field, value) = FindWithText(rest);
+                Type(field, value);
                 break;
             case "complete":
                 Complete(Find(rest));
@@ -127,7 +170,21 @@ public sealed class DeviceHost
                 Answer(rest);
                 break;
             case "back":
-                Back();
+                Back(dialog);
+                break;
+            case "refresh":
+                Refresh(Find(rest));
+                break;
+            case "drag":
+                var (dragList, dragRest) = SplitFirst(rest);
+                var (from, to) = SplitFirst(dragRest);
+                Drag(Find(dragList), ParseIndex(from), ParseIndex(to));
+                break;
+            case "sleep":
+                Application.Current.SendSleep();
+                break;
+            case "resume":
+                Application.Current.SendResume();
                 break;
             case "pick":
                 HeadlessDevice.QueuePickedFile(Path.GetFullPath(rest));
@@ -147,19 +204,59 @@ public sealed class DeviceHost
                 Application.Current.Quit();
                 break;
             default:
-                throw new HostCommandException($"unknown command '{command}' (show, tap, type, complete, item, toolbar, swipe, answer, back, pick, location, draw, wait, quit)");
+                throw new HostCommandException($"unknown command '{command}' (show, tap, longpress, type, complete, item, toolbar, swipe, drag, refresh, answer, back, pick, location, draw, sleep, resume, wait, quit)");
         }
     }
 
+    /// <summary>The element with that x:Name, text, automation id or image file; "NAME N" takes the Nth of equal matches (from 0).</summary>
     private static Element Find(string nameOrText)
     {
         if (string.IsNullOrEmpty(nameOrText))
         {
             throw new HostCommandException("which element? give its name or its text");
         }
-        return ScreenPrinter.VisibleElements(Application.Current).FirstOrDefault(e => e.StyleId == nameOrText)
-            ?? ScreenPrinter.VisibleElements(Application.Current).FirstOrDefault(e => string.Equals(ScreenPrinter.TextOf(e), nameOrText, StringComparison.OrdinalIgnoreCase))
-            ?? throw new HostCommandException($"nothing named or showing '{nameOrText}' on the screen");
+        var matches = Matches(nameOrText);
+        if (matches.Count > 0)
+        {
+            return matches[0];
+        }
+        var (name, number) = (nameOrText[..Math.Max(nameOrText.LastIndexOf(' '), 0)], nameOrText[(nameOrText.LastIndexOf(' ') + 1)..]);
+        if (name.Length > 0 && int.TryParse(number, out var index))
+        {
+            matches = Matches(name);
+            return index >= 0 && index < matches.Count ? matches[index]
+                : throw new HostCommandException($"'{name}' shows {matches.Count} time{(matches.Count == 1 ? string.Empty : "s")} on the screen, not {index + 1}");
+        }
+        throw new HostCommandException($"nothing named or showing '{nameOrText}' on the screen");
+    }
+
+    /// <summary>"NAME TEXT" where NAME may hold spaces (a form field's name): the longest NAME on the screen wins.</summary>
+    private static (Element element, string text) FindWithText(string nameAndText)
+    {
+        var words = nameAndText.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        for (var count = words.Length - 1; count > 1; count--)
+        {
+            var matches = Matches(string.Join(' ', words.Take(count)));
+            if (matches.Count > 0)
+            {
+                return (matches[0], string.Join(' ', words.Skip(count)));
+            }
+        }
+        var (name, text) = SplitFirst(nameAndText);
+        return (Find(name), text);
+    }
+
+    private static List<Element> Matches(string nameOrText)
+    {
+        var elements = ScreenPrinter.VisibleElements(Application.Current).ToList();
+        Func<Element, bool>[] tests =
+        {
+            e => e.StyleId == nameOrText,
+            e => string.Equals(ScreenPrinter.TextOf(e), nameOrText, StringComparison.OrdinalIgnoreCase),
+            e => e.AutomationId == nameOrText,
+            e => string.Equals(ScreenPrinter.ImageFileOf(e), nameOrText, StringComparison.OrdinalIgnoreCase),
+        };
+        return tests.Select(test => elements.Where(test).ToList()).FirstOrDefault(found => found.Count > 0) ?? new List<Element>();
     }
 
     private static void Tap(Element element)
@@ -199,12 +296,58 @@ public sealed class DeviceHost
         throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' does not respond to a tap");
     }
 
+    private static void LongPress(Element element)
+    {
+        for (var current = element; current != null && current is not Page; current = current.Parent)
+        {
+            if (current is VisualElement view && view.SendLongPress())
+            {
+                return;
+            }
+        }
+        throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' does not respond to a long press");
+    }
+
+    private static void Refresh(Element element)
+    {
+        var pulled = element is CollectionView ? element.Parent as RefreshView ?? element : element;
+        switch (pulled)
+        {
+            case ListView { IsPullToRefreshEnabled: true, IsEnabled: true } listView:
+                listView.BeginRefresh();
+                break;
+            case RefreshView { IsEnabled: true } refreshView:
+                refreshView.IsRefreshing = false;
+                refreshView.IsRefreshing = true;
+                break;
+            default:
+                throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' cannot be pulled to refresh");
+        }
+    }
+
+    private static void Drag(Element element, int from, int to)
+    {
+        if (element is not SfListView list)
+        {
+            throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' has no items to drag");
+        }
+        if (!list.SimulateDrag(ItemIndex(list, from), ItemIndex(list, to)))
+        {
+            throw new HostCommandException($"item {from} cannot be moved to {to}");
+        }
+    }
+
     private static void Type(Element element, string text)
     {
+        // a form field's name stands for the box the user types into
+        element = element is InputView or Picker ? element
+            : ScreenPrinter.VisibleElements(Application.Current).Where(e => ScreenPrinter.Descendants(element).Contains(e)).FirstOrDefault(e => e is InputView or Picker) ?? element;
         switch (element)
         {
             case InputView input:
+                input.Focus();
                 input.Text = text;
+                input.Unfocus();
                 break;
             case Picker picker:
                 var index = picker.Items.IndexOf(picker.Items.FirstOrDefault(i => string.Equals(i, text, StringComparison.OrdinalIgnoreCase)));
@@ -240,6 +383,7 @@ public sealed class DeviceHost
         {
             throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' has no item {index} ({rows.Count} items)");
         }
+        index = ItemIndex(list, index);
         switch (list)
         {
             case ListView listView:
@@ -257,6 +401,17 @@ public sealed class DeviceHost
             default:
                 throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' is not a list");
         }
+    }
+
+    /// <summary>The item behind the Nth row the user sees (hidden rows take no place on the screen).</summary>
+    private static int ItemIndex(Element list, int row)
+    {
+        var rows = ScreenPrinter.Rows(list);
+        if (row < 0 || row >= rows.Count)
+        {
+            throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' has no item {row} ({rows.Count} items)");
+        }
+        return list is Picker ? row : ScreenPrinter.AllRows(list).ToList().IndexOf(rows[row]);
     }
 
     private static int RowIndex(Element list, Element row)
@@ -290,7 +445,15 @@ public sealed class DeviceHost
                 case SwipeItem swipeItem when string.Equals(swipeItem.Text, text, StringComparison.OrdinalIgnoreCase):
                     swipeItem.OnInvoked();
                     return;
-                case SwipeItemView itemView when ScreenPrinter.Descendants(itemView).Any(e => string.Equals(ScreenPrinter.TextOf(e), text, StringComparison.OrdinalIgnoreCase)):
+                case SwipeItemView itemView when ScreenPrinter.Descendants(itemView).FirstOrDefault(e => string.Equals(ScreenPrinter.TextOf(e), text, StringComparison.OrdinalIgnoreCase)) is { } shown:
+                    // the finger lands on what the action shows: its tap gestures fire, then the item view's Invoked
+                    for (var current = shown; current != null && !ReferenceEquals(current, itemView.Parent); current = current.Parent)
+                    {
+                        foreach (var recognizer in (current as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() ?? new())
+                        {
+                            recognizer.SendTapped((View)current);
+                        }
+                    }
                     itemView.OnInvoked();
                     return;
             }
@@ -315,8 +478,13 @@ public sealed class DeviceHost
         }
     }
 
-    private static void Back()
+    private static void Back(HeadlessDialog dialog)
     {
+        if (dialog != null)
+        {
+            dialog.Dismiss();
+            return;
+        }
         var popup = MopupService.Instance.PopupStack.LastOrDefault();
         if (popup != null)
         {
@@ -331,6 +499,10 @@ public sealed class DeviceHost
         if (element is not SfImageEditor editor)
         {
             throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' is not a drawing surface");
+        }
+        if (!editor.IsPenSelected && editor.ShowToolbar)
+        {
+            editor.SelectToolbarItem("Pen");
         }
         editor.AddPenStroke(points.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(p =>
         {

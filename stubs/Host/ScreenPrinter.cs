@@ -74,13 +74,25 @@ public static class ScreenPrinter
         }
     }
 
-    /// <summary>The realized rows of a list, in item order.</summary>
+    /// <summary>The rows of a list the user sees, in item order: a row whose view is hidden takes no place.</summary>
     public static IReadOnlyList<Element> Rows(Element list)
     {
+        return list is Picker picker ? picker.Items.Select(i => (Element)new Label { Text = i }).ToList()
+            : AllRows(list).Where(r => r is not VisualElement { IsVisible: false }).ToList();
+    }
+
+    /// <summary>The realized rows of a list, one an item, in item order.</summary>
+    public static IEnumerable<Element> AllRows(Element list)
+    {
         return list is ListView or CollectionView or SfListView or RadSlideView
-            ? ((IVisualTreeElement)list).GetVisualChildren().OfType<Element>().ToList()
-            : list is Picker picker ? picker.Items.Select(i => (Element)new Label { Text = i }).ToList()
+            ? ((IVisualTreeElement)list).GetVisualChildren().OfType<Element>()
             : throw new HostCommandException($"'{Describe(list)}' is not a list");
+    }
+
+    /// <summary>The file an image or image button shows.</summary>
+    public static string ImageFileOf(Element element)
+    {
+        return (element switch { Image image => image.Source, ImageButton button => button.Source, _ => null }) is FileImageSource file ? file.File : null;
     }
 
     public static string TextOf(Element element)
@@ -170,8 +182,8 @@ public static class ScreenPrinter
                 return string.IsNullOrWhiteSpace(text) ? null : $"{name}{Quote(text)}";
             case Button button:
                 return $"{name}button {Quote(button.Text)}{(button.IsEnabled ? string.Empty : " (disabled)")}";
-            case ImageButton:
-                return $"{name}image button";
+            case ImageButton imageButton:
+                return $"{name}image button {imageButton.Source}";
             case Entry entry:
                 var shown = entry.IsPassword && !string.IsNullOrEmpty(entry.Text) ? new string('*', entry.Text.Length) : entry.Text;
                 return $"{name}entry {Quote(shown)}{(string.IsNullOrEmpty(entry.Placeholder) ? string.Empty : $" (placeholder {Quote(entry.Placeholder)})")}";

@@ -53,10 +53,26 @@ public class SignInTests
         using var session = AppSession.Start(seed);
 
         Assert.Contains("please update", session.Run("show"));
+        // the alert takes every touch until it is answered: signing in past it is refused
+        Assert.Contains("! the alert", session.Run("type UsernameEntry jane.smith"));
+        Assert.Contains("! the alert", session.Run("tap SignInButton"));
 
         var screen = session.Run("answer OK", "type UsernameEntry jane.smith", "type PasswordEntry Field2026!", "tap SignInButton");
 
         Assert.Contains("not supported", screen);
         Assert.Contains("== page LoginPage", screen);
+    }
+
+    [Fact]
+    public void The_hidden_admin_page_chooses_an_api_that_still_points_at_this_machine()
+    {
+        using var session = AppSession.Start();
+
+        session.Run("type UsernameEntry admin@mitanex", "tap LogoImage", "tap LogoImage", "tap LogoImage", "tap LogoImage", "tap LogoImage");
+        var screen = session.Run("type APIPicker DEV", "tap Confirm");
+
+        Assert.Contains("[APIInstanceLabel] \"DEV\"", screen);
+        Assert.Equal(session.Server.ApiUrl.TrimEnd('/'), ApplicationVariable.APIUrl);
+        Assert.Contains("== page MainPagePhone", session.SignIn("admin@mitanex", "Admin2026!"));
     }
 }

@@ -7,7 +7,7 @@ namespace Microsoft.Maui.Controls
 
         internal override void Attach(Element element)
         {
-            var platformView = (element as VisualElement)?.Handler?.PlatformView;
+            var platformView = (element as VisualElement)?.PlatformView;
             SetPlatformViews(platformView, platformView);
             base.Attach(element);
         }

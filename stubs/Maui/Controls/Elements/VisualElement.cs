@@ -37,6 +37,7 @@ public class VisualElement : NavigableElement, IView
     private ResourceDictionary _resources;
     private IViewHandler _handler;
     private bool _creatingHandler;
+    private Android.Views.View _layoutView;
     private bool _commandCanExecute = true;
 
     public VisualElement()
@@ -190,6 +191,12 @@ public class VisualElement : NavigableElement, IView
     }
 
     internal override ResourceDictionary LocalResources => _resources;
+
+    /// <summary>The Android view this element is shown by: its handler's, else a plain view group as layouts get.</summary>
+    internal Android.Views.View PlatformView => Handler?.PlatformView as Android.Views.View ?? (_layoutView ??= new Android.Views.ViewGroup(Android.App.Application.Context));
+
+    /// <summary>The user holds a finger on the element: its platform view gets a long click.</summary>
+    public bool SendLongPress() => PlatformView.PerformLongClick();
 
     public bool Focus()
     {

@@ -63,7 +63,7 @@ public class Page : VisualElement
     {
         var completion = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
         var buttons = new[] { accept, cancel }.Where(b => !string.IsNullOrEmpty(b)).ToArray();
-        HeadlessScreen.Show(HeadlessDialog.Choice("Alert", title, message, buttons,
+        HeadlessScreen.Show(HeadlessDialog.Choice("Alert", title, message, buttons, cancel,
             pressed => completion.TrySetResult(accept != null && string.Equals(pressed, accept, StringComparison.OrdinalIgnoreCase))));
         return completion.Task;
     }
@@ -72,7 +72,7 @@ public class Page : VisualElement
     {
         var completion = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
         var all = new[] { cancel, destruction }.Concat(buttons ?? Array.Empty<string>()).Where(b => !string.IsNullOrEmpty(b)).ToArray();
-        HeadlessScreen.Show(HeadlessDialog.Choice("ActionSheet", title, null, all, pressed => completion.TrySetResult(pressed)));
+        HeadlessScreen.Show(HeadlessDialog.Choice("ActionSheet", title, null, all, cancel, pressed => completion.TrySetResult(pressed)));
         return completion.Task;
     }
 

@@ -8,11 +8,13 @@ public sealed class HeadlessDialog
 {
     private readonly Func<string, (bool Valid, object Result)> _interpret;
     private readonly Action<object> _complete;
+    private readonly Action _dismiss;
     private bool _answered;
 
     internal HeadlessDialog(string kind, string title, string message, IReadOnlyList<string> buttons,
-        Func<string, (bool Valid, object Result)> interpret, Action<object> complete)
+        Func<string, (bool Valid, object Result)> interpret, Action<object> complete, Action dismiss = null)
     {
+        _dismiss = dismiss;
         Kind = kind;
         Title = title;
         Message = message;
@@ -40,17 +42,31 @@ public sealed class HeadlessDialog
         {
             return false;
         }
+        Close(() => _complete(result));
+        return true;
+    }
+
+    /// <summary>The Android back button on the dialog: it closes as its cancel button does (a picker keeps its value).</summary>
+    public void Dismiss()
+    {
+        if (!_answered)
+        {
+            Close(_dismiss ?? (() => { }));
+        }
+    }
+
+    private void Close(Action complete)
+    {
         _answered = true;
         HeadlessScreen.Remove(this);
         if (!HeadlessMainThread.IsAttached || HeadlessMainThread.IsMainThread)
         {
-            _complete(result);
+            complete();
         }
         else
         {
-            HeadlessMainThread.Post(() => _complete(result));
+            HeadlessMainThread.Post(complete);
         }
-        return true;
     }
 
     public override string ToString()
@@ -59,7 +75,7 @@ public sealed class HeadlessDialog
         return $"{Kind}: {Title} {Message}{buttons}".Trim();
     }
 
-    internal static HeadlessDialog Choice(string kind, string title, string message, IReadOnlyList<string> buttons, Action<string> complete)
+    internal static HeadlessDialog Choice(string kind, string title, string message, IReadOnlyList<string> buttons, string cancel, Action<string> complete)
     {
         return new HeadlessDialog(kind, title, message, buttons,
             text =>
@@ -67,7 +83,8 @@ public sealed class HeadlessDialog
                 var match = buttons.FirstOrDefault(b => string.Equals(b, text?.Trim(), StringComparison.OrdinalIgnoreCase));
                 return (match != null, match);
             },
-            result => complete((string)result));
+            result => complete((string)result),
+            () => complete(cancel));
     }
 
     internal static HeadlessDialog Date(string title, DateTime current, DateTime minimum, DateTime maximum, Action<DateTime> complete)

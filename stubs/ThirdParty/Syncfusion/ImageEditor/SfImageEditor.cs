@@ -84,6 +84,8 @@ public class SfImageEditor : View
 
     public IReadOnlyList<ImageEditorPenStroke> PenStrokes => _strokes.ToArray();
 
+    public bool IsPenSelected => _pen != null;
+
     public void AddShape(AnnotationShape shape, ImageEditorShapeSettings shapeSettings = null)
     {
         Unselect();
