@@ -390,6 +390,13 @@ public sealed class DeviceHost
                 listView.NotifyRowTapped(index);
                 break;
             case CollectionView collectionView:
+                // the finger lands on the row's content: a row that takes taps gets them, else the row is selected
+                var row = ScreenPrinter.AllRows(list).ElementAt(index);
+                if (ScreenPrinter.Descendants(row).Prepend(row).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is { } tappable)
+                {
+                    Tap(tappable);
+                    break;
+                }
                 collectionView.SelectedItem = collectionView.ItemsSource.Cast<object>().ElementAt(index);
                 break;
             case SfListView sfListView:
@@ -416,6 +423,8 @@ public sealed class DeviceHost
 
     private static int RowIndex(Element list, Element row)
     {
+        // a list view's row is shown by its cell's view
+        row = row is ViewCell { View: { } view } ? view : row;
         var rows = ScreenPrinter.Rows(list);
         for (var i = 0; i < rows.Count; i++)
         {
@@ -483,6 +492,11 @@ public sealed class DeviceHost
         if (dialog != null)
         {
             dialog.Dismiss();
+            return;
+        }
+        if (ScreenPrinter.VisibleElements(Application.Current).OfType<Syncfusion.Maui.Popup.SfPopup>().FirstOrDefault(p => p.IsOpen) is { } menu)
+        {
+            menu.IsOpen = false;
             return;
         }
         var popup = MopupService.Instance.PopupStack.LastOrDefault();

@@ -209,7 +209,7 @@ public static class ScreenPrinter
                 return $"{name}image editor, {imageEditor.PenStrokes.Count} pen strokes";
             case Map map:
                 return $"{name}map, pins: {string.Join(", ", map.Pins.Select(p => $"{p.Label} {p.Location.Latitude:0.#####},{p.Location.Longitude:0.#####}"))}";
-            case Image image when !string.IsNullOrEmpty(element.StyleId) || image.GestureRecognizers.Count > 0:
+            case Image { Source: not null } image:
                 return $"{name}image {image.Source}";
             default:
                 return null;

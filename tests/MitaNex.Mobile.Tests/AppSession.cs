@@ -19,9 +19,9 @@ public sealed class AppSession : IDisposable
 
     public ServerHost Server { get; }
 
-    public DeviceHost Device { get; }
+    public DeviceHost Device { get; private set; }
 
-    public string Home { get; }
+    public string Home { get; private set; }
 
     public static AppSession Start(string seedPath = null)
     {
@@ -29,6 +29,15 @@ public sealed class AppSession : IDisposable
         var home = Directory.CreateTempSubdirectory("mitanex-device-").FullName;
         Environment.SetEnvironmentVariable("MITANEX_HOME", home);
         return new AppSession(server, DeviceHost.Start(server.ApiUrl), home);
+    }
+
+    /// <summary>The app on a new device against the same server, as another user's phone (this device's app quits).</summary>
+    public void NewDevice()
+    {
+        Device.Execute("quit");
+        Home = Directory.CreateTempSubdirectory("mitanex-device-").FullName;
+        Environment.SetEnvironmentVariable("MITANEX_HOME", Home);
+        Device = DeviceHost.Start(Server.ApiUrl);
     }
 
     /// <summary>Runs the commands as a user types them to the host; returns the screen after the last one.</summary>
@@ -49,6 +58,14 @@ public sealed class AppSession : IDisposable
         // the home page syncs with the server as it opens: let it finish as a user would wait for it
         Assert.True(HeadlessMainThread.RunUntil(() => !ScreenPrinter.Print(Application.Current, keepMessages: true).Contains("(working...)")), "the first sync did not finish");
         return Run("answer OK");
+    }
+
+    /// <summary>Lets the app work until the screen shows the text, as a user waits for it; returns the screen.</summary>
+    public string WaitFor(string text)
+    {
+        Assert.True(HeadlessMainThread.RunUntil(() => ScreenPrinter.Print(Application.Current, keepMessages: true).Contains(text)),
+            $"'{text}' never showed on\n{ScreenPrinter.Print(Application.Current, keepMessages: true)}");
+        return Run("show");
     }
 
     /// <summary>Waits for the app's own work, letting its main thread run meanwhile (as the device would).</summary>

@@ -2,9 +2,11 @@ using System;
 using MitaNex.Mobile.Enums;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Messages;
+using MitaNex.Mobile.Models.Domain;
 using MitaNex.Mobile.ViewModels;
 using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Controls.Xaml;
+using Syncfusion.Maui.ListView;
 using Syncfusion.Maui.Popup;
 
 namespace MitaNex.Mobile.Views;
@@ -25,7 +27,7 @@ public partial class DataCollectorSubmissionListPage : ContentPage
         if(swipeView.BindingContext is null)
             return;
 
-        var indexPath = ((DataCollectorSubmissionListViewModel)BindingContext).Submissions
+        var indexPath = ((DataCollectorSubmissionListViewModel)BindingContext).Items
             .IndexOf((DataCollectorSubmissionItem)swipeView.BindingContext);
                     
         if (indexPath == -1)
@@ -52,6 +54,7 @@ public partial class DataCollectorSubmissionListPage : ContentPage
 
         swipeView.RightItems = new SwipeItems
         {
+            CreateSwipeItem("SwipeItemViewGridRed", "Remove", "RemoveCommand", swipeView),
             CreateSwipeItem("SwipeItemViewGridRed", "Delete", "DeleteCommand", swipeView),
             CreateSwipeItem("SwipeItemViewGridGray", "Forward", "ForwardCommand", swipeView),
             CreateSwipeItem("SwipeItemViewGridGray", "Email", "EmailCommand", swipeView),

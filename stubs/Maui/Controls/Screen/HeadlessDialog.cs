@@ -80,7 +80,10 @@ public sealed class HeadlessDialog
         return new HeadlessDialog(kind, title, message, buttons,
             text =>
             {
+                // a long button is tapped by the start of its text, as long as no other button starts so
                 var match = buttons.FirstOrDefault(b => string.Equals(b, text?.Trim(), StringComparison.OrdinalIgnoreCase));
+                var started = buttons.Where(b => !string.IsNullOrEmpty(text) && b.StartsWith(text.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
+                match ??= started.Count == 1 ? started[0] : null;
                 return (match != null, match);
             },
             result => complete((string)result),
