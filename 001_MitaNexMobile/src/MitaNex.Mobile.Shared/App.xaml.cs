@@ -184,9 +184,9 @@ namespace MitaNex.Mobile
             {
                 viewModel = ((Application.Current.MainPage as NavigationPage)?.RootPage as MainPagePhone)?.viewModel;
             }
-            else if (Application.Current.MainPage is MainPageTablet)
+            else if (Application.Current.MainPage is MainPageTablet tablet)
             {
-                viewModel = ((((Application.Current.MainPage as MainPageTablet)?.Flyout as NavigationPage)?.RootPage) as AppListPage)?.AppListViewModel;
+                viewModel = (((tablet.Flyout as NavigationPage)?.RootPage ?? tablet.Flyout) as AppListPage)?.AppListViewModel;
             }
 
             return viewModel;
