@@ -26,6 +26,8 @@ public class AppListItem : ObservableObject, IEquatable<AppListItem>
 
     public bool IsVisible { get; set; } = true;
 
+    public bool IsDocumentDistributor => AppType == AppType.DocumentDistributor;
+
     public int NewItemCount
     {
         get => _newItemCount;
