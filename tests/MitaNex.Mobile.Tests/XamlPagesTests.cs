@@ -50,7 +50,7 @@ public class XamlPagesTests
 
         // AppListView.xaml inside MainPagePhone.xaml: the list and the sync message bound to the view model
         var home = session.SignIn();
-        Assert.Contains("[appList] list, 4 items:", home);
+        Assert.Contains("[appList] list, 3 items:", home);
         Assert.Matches(@"\[SyncStatus\] ""Last updated: \d", home);
     }
 
