@@ -110,7 +110,6 @@ namespace MitaNex.Mobile.Views
 
             InitializeComponent();
             BindingContext = viewModel = new AppListViewModel();
-            ToggleDataCollectorText = viewModel.HideDataCollectors ? AppResources.ShowDataCollectors : AppResources.HideDataCollectors;
             ToggleMemoryUseText = Helpers.ApplicationVariable.ShowMemoryUse ? AppResources.HideMemoryUse : AppResources.ShowMemoryUse;
 
             viewModel.OnConfirmDownload += ViewModel_OnConfirmDownload;
@@ -307,6 +306,7 @@ namespace MitaNex.Mobile.Views
 
         private void OptionsClicked(object sender, EventArgs e)
         {
+            ToggleDataCollectorText = viewModel.HideDataCollectors ? AppResources.ShowDataCollectors : AppResources.HideDataCollectors;
             optionsPopUp.ShowRelativeToView(AppList, PopupRelativePosition.AlignRight, double.NaN, double.NaN);
         }
 

@@ -725,6 +725,7 @@ public class AppListViewModel : BaseViewModel
 
         // Modify the database
         await UserDatabase.SetDataCollectorVisibilityAsync(!isVisible);
+        HideDataCollectors = !isVisible;
 
         // Update the menu item text
         return isVisible ? AppResources.HideDataCollectors : AppResources.ShowDataCollectors;

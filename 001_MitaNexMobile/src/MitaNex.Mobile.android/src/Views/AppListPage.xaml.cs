@@ -105,7 +105,6 @@ public partial class AppListPage : ContentPage
 
         InitializeComponent();
         this.BindingContext = AppListViewModel = new AppListViewModel();
-        ToggleDataCollectorText = AppListViewModel.HideDataCollectors ? AppResources.ShowDataCollectors : AppResources.HideDataCollectors;
         ToggleMemoryUseText = ApplicationVariable.ShowMemoryUse ? AppResources.HideMemoryUse : AppResources.ShowMemoryUse;
         ToggleOrientationText = ApplicationVariable.AndroidTabletScreenOrientation == "Landscape" ? AppResources.SwitchToPortrait : AppResources.SwitchToLandscape;
         AppListViewModel.OnConfirmDownload += ViewModel_OnConfirmDownload;
@@ -292,6 +291,7 @@ public partial class AppListPage : ContentPage
 
     void OptionsClicked(object sender, EventArgs e)
     {
+        ToggleDataCollectorText = AppListViewModel.HideDataCollectors ? AppResources.ShowDataCollectors : AppResources.HideDataCollectors;
         if (DeviceInfo.Current.Platform == DevicePlatform.Android)
         {
             double dp = DeviceDisplay.Current.MainDisplayInfo.Density;
