@@ -122,6 +122,7 @@ public class AuthenticationViewModel : BaseViewModel
             configuration.HideDataColletorsFromAppsList = previous.HideDataColletorsFromAppsList;
             configuration.ClearUnreadDateTime = previous.ClearUnreadDateTime;
             configuration.CurrentWorkflowDate = previous.CurrentWorkflowDate;
+            configuration.SendSupportLog |= previous.SendSupportLog;
         }
 
         await UserDatabase.InsertOrReplaceAsync(configuration);
