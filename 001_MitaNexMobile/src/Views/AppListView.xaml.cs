@@ -34,7 +34,7 @@ public partial class AppListView : ContentView
             if (ViewModel.NumberOfUnreadAlerts > 0)
             {
                 // pop up an alert
-                string unreadAlertMessage = ViewModel.NumberOfUnreadAlerts == 1 ? AppResources.UnreadAlertMessage : String.Format(AppResources.UnreadAlertMessages, ViewModel.NumberOfUnreadAlerts);
+                string unreadAlertMessage = String.Format(ViewModel.NumberOfUnreadAlerts == 1 ? AppResources.UnreadAlertMessage : AppResources.UnreadAlertMessages, ViewModel.NumberOfUnreadAlerts);
 
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
