@@ -105,8 +105,8 @@ public class CurrencyFieldControl : BaseFieldControl
     {
         if (_numberValidationBehaviour.IsValid())
         {
-            await ViewModel.PersistDraftSubmission(_currencyField);
             _numberValidationBehaviour.CheckTextChanged();
+            await ViewModel.PersistDraftSubmission(_currencyField);
         }
         else
         {

@@ -71,8 +71,8 @@ namespace MitaNex.Mobile.Controls.DataCollector
         {
             if (_numberValidationBehaviour.IsValid())
             {
-                await ViewModel.PersistDraftSubmission(_numberField);
                 _numberValidationBehaviour.CheckTextChanged();
+                await ViewModel.PersistDraftSubmission(_numberField);
             }
             else
             {
