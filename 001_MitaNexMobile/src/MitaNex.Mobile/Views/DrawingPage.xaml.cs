@@ -243,7 +243,6 @@ public partial class DrawingPage : ContentPage
                     }
                     else if (action == AppResources.DeleteAndExit)
                     {
-                        base.OnBackButtonPressed();
                         BackClicked();
                     }
                 });
