@@ -32,9 +32,9 @@ namespace MitaNex.Mobile.Views
             Text = fieldValue;
             fieldNameLabel.Text = title;
             toolTipTextLabel.Text = toolTipText;
+            NoteEditor.Text = fieldValue;
             if (!readOnly)
             {
-                NoteEditor.Text = fieldValue;
                 NoteEditor.TextChanged += (sender, e) =>
                 {
                     if (e.NewTextValue == " ") // If the only character entered is a space
@@ -45,18 +45,8 @@ namespace MitaNex.Mobile.Views
             }
             else
             {
-                var itemToRemove = ToolbarItems.FirstOrDefault(t => t.Text == AppResources.Done);
-                if (itemToRemove != null)
-                {
-                    ToolbarItems.Remove(itemToRemove);
-                }
-
-                var itemToRename = ToolbarItems.FirstOrDefault(t => t.Text == AppResources.Cancel);
-                if (itemToRename != null)
-                {
-                    itemToRename.Text = AppResources.Back;
-                }
-
+                DoneButton.IsVisible = false;
+                CancelButton.Text = AppResources.Back;
             }
             NoteEditor.IsReadOnly = readOnly;
         }
