@@ -171,7 +171,12 @@ public class CascadingGlobalDataFieldFieldControl : BaseFieldControl
                 return;
             }
 
-            var newValue = selectedParents.Concat(result).ToList();
+            var newValue = selectedParents.Concat(result).Select(o => new SelectOption(o)).ToList();
+
+            if (newValue.Count > 0)
+            {
+                newValue.Last().PdfUrl = await ViewModel.UserDatabase.GetCascadingGlobalDataOptionPdfUrlAsync(newValue.Select(o => o.ReferenceID).ToList());
+            }
 
             if (await IsUpdateAllowed(newValue))
             {

@@ -23,15 +23,7 @@ namespace MitaNex.Mobile.Converters
             if (list.Count == 0)
                 return retVal;
 
-            int index = parameter != null ? (int)parameter : 0;
-            if (list.Count > index)
-            {
-                var option = list[index];
-                if (option != null)
-                {
-                    retVal = !string.IsNullOrEmpty(option.PdfUrl);
-                }
-            }
+            retVal = list.Any(option => !string.IsNullOrEmpty(option?.PdfUrl));
 
             return retVal;
         }
