@@ -19,7 +19,7 @@ public sealed class AppSession : IDisposable
 
     public ServerHost Server { get; }
 
-    public DeviceHost Device { get; }
+    public DeviceHost Device { get; private set; }
 
     public string Home { get; }
 
@@ -30,6 +30,9 @@ public sealed class AppSession : IDisposable
         Environment.SetEnvironmentVariable("MITANEX_HOME", home);
         return new AppSession(server, DeviceHost.Start(server.ApiUrl), home);
     }
+
+    /// <summary>Opens the app again on the same device, as the user does after it closed.</summary>
+    public void Restart() => Device = DeviceHost.Start(Server.ApiUrl);
 
     /// <summary>Runs the commands as a user types them to the host; returns the screen after the last one.</summary>
     public string Run(params string[] commands)
