@@ -37,8 +37,11 @@ public sealed class AppSession : IDisposable
         Device.Execute("quit");
         Home = Directory.CreateTempSubdirectory("mitanex-device-").FullName;
         Environment.SetEnvironmentVariable("MITANEX_HOME", Home);
-        Device = DeviceHost.Start(Server.ApiUrl);
+        Restart();
     }
+
+    /// <summary>Opens the app again on the same device, as the user does after it closed.</summary>
+    public void Restart() => Device = DeviceHost.Start(Server.ApiUrl);
 
     /// <summary>Runs the commands as a user types them to the host; returns the screen after the last one.</summary>
     public string Run(params string[] commands)
