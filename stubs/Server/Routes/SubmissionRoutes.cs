@@ -1,5 +1,5 @@
 // Stand-in for the MitaNex API server: records filled in on forms (submissions, their responses, repeated sections and
-// media), their media files and the PDF reports built from them.
+// media), their media files, the PDF reports built from them and the library documents of records published in a library.
 using System.Globalization;
 using System.Xml.Linq;
 using MitaNex.Mobile.Models.API.RequestModel;
@@ -181,6 +181,7 @@ internal static class SubmissionRoutes
 
         store.Add("FormSubmissions", submission).With("CreatedBy", user.UserId);
         KeepResponses(store, submission, request.FormResponses, request.RepeatedSections);
+        FileInLibrary(store, submission);
         return submission;
     }
 
@@ -212,6 +213,7 @@ internal static class SubmissionRoutes
 
         entry.Modified = DateTime.UtcNow;
         KeepResponses(store, submission, request.FormResponses, request.RepeatedSections);
+        FileInLibrary(store, submission);
         return submission;
     }
 
@@ -469,6 +471,50 @@ internal static class SubmissionRoutes
     #endregion
 
     #region Reports
+
+    /// <summary>
+    /// A submitted record published in a library becomes a PDF of it (as its reports are made) in the library's folder that
+    /// its form files into, carrying the record's ids; each new revision replaces it.
+    /// </summary>
+    private static void FileInLibrary(ApiStore store, FormSubmissionModel submission)
+    {
+        var form = store["Forms"].Entries.Select(e => e.As<FormModel>()).First(f => f.FormId == submission.FormId);
+        var folderNames = (form.FileFromSiteFolderNames ?? string.Empty).Split(['\n', '\r'], StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+        var folder = store["DocumentDistributorFolders"].Entries
+            .Where(e => e.Matches("DocumentDistributorId", submission.FileFromSiteDataCollectorId?.ToString()))
+            .Select(e => e.As<DocumentDistributorFolderModel>())
+            .FirstOrDefault(f => folderNames.Contains(f.Name?.Trim(), StringComparer.OrdinalIgnoreCase));
+        if (folder == null || submission.IsDraftAfterSubmission)
+        {
+            return;
+        }
+
+        var documents = store["ValidDateRangeDocuments"].Entries;
+        var reference = documents.Select(e => e.Model).OfType<FolderDocument>()
+            .FirstOrDefault(d => d.FileFromSiteFormSubmissionId == submission.FormSubmissionId)?.DocumentReferenceId ?? Guid.NewGuid();
+        documents.RemoveAll(e => e.Matches("DocumentReferenceId", reference.ToString()));
+
+        var now = DateTime.UtcNow;
+        var document = new FolderDocument
+        {
+            DocumentReferenceId = reference,
+            DocumentDistributorReferenceId = folder.DocumentDistributorReferenceId,
+            DocumentDistributorFolderReferenceId = folder.DocumentDistributorFolderReferenceId,
+            Name = $"{form.Title} {submission.FormSubmissionId}",
+            Author = submission.Author,
+            Suffix = "pdf",
+            Version = submission.RevisionNumber.ToString(CultureInfo.InvariantCulture),
+            ValidFrom = now.Date,
+            ValidTo = now.Date.AddYears(1),
+            Created = now,
+            Keywords = new List<string>(),
+            FileFromSiteFormId = form.FormId,
+            FileFromSiteFormSubmissionId = submission.FormSubmissionId,
+            FileFromSiteFormSubmissionReferenceId = submission.FormSubmissionReferenceId
+        };
+        store.Add("ValidDateRangeDocuments", document, now).With("DocumentDistributorId", submission.FileFromSiteDataCollectorId);
+        store.Files[reference] = new StoredFile(document.Name + ".pdf", "application/pdf", TextPdf.Create(document.Name, ReportLines(store, submission)));
+    }
 
     private static IEnumerable<string> ReportLines(ApiStore store, FormSubmissionModel submission)
     {

@@ -2,6 +2,7 @@
 // belong to (form > pages > sections > fields > options/validations/calculations), so parent references come from the nesting.
 using MitaNex.Mobile.Models.API.ResponseModel;
 using MitaNex.Server.Json;
+using Microsoft.AspNetCore.StaticFiles;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -205,7 +206,7 @@ internal static class SeedLoader
     private static StoredFile ReadFile(string folder, string relativePath)
     {
         var path = Path.Combine(folder, relativePath);
-        var mimeType = Path.GetExtension(path).Equals(".pdf", StringComparison.OrdinalIgnoreCase) ? "application/pdf" : "application/octet-stream";
+        var mimeType = new FileExtensionContentTypeProvider().TryGetContentType(path, out var type) ? type : "application/octet-stream";
         return new StoredFile(Path.GetFileName(path), mimeType, File.ReadAllBytes(path));
     }
 
