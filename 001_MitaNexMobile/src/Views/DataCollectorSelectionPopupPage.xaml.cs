@@ -75,6 +75,7 @@ public partial class DataCollectorSelectionPopupPage : PopupPage
     {
         _taskCompletionSource?.SetResult("");
         _taskCompletionSource = null;
+        MopupService.Instance.PopAsync(false);
 
         return true;
     }

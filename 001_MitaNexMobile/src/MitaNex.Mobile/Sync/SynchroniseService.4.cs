@@ -42,6 +42,7 @@ namespace MitaNex.Mobile.Sync
                     }
 
                     DataCollector existing = await Database.GetDataCollectorAsync(form.FormId);
+                    await Database.SetDataCollectorFileFromSiteFolders(form.FormId, form.FileFromSiteFolderNames);
                     if (existing == null || existing.HideFromUser || existing.Version != form.Version
                         || !string.Equals(existing.DataCollectorReferenceID, form.FormReferenceId.ToString(), StringComparison.OrdinalIgnoreCase))
                     {

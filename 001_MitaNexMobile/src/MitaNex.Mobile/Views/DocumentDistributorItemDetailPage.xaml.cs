@@ -2,6 +2,7 @@ using MitaNex.Mobile.Diagnostics;
 using MitaNex.Mobile.Models;
 using MitaNex.Mobile.Resources.Translations;
 using MitaNex.Mobile.ViewModels;
+using Mopups.Services;
 using DocumentDistributorDocument = MitaNex.Mobile.Models.Domain.DocumentDistributorDocument;
 using DocumentDistributorFolder = MitaNex.Mobile.Models.Domain.DocumentDistributorFolder;
 
@@ -30,11 +31,11 @@ public partial class DocumentDistributorItemDetailPage : BasePage
             if (!_loaded)
             {
                 _loaded = true;
-                SetupToolbar();
                 if (ViewModel.IsSubFolder)
                 {
                     await ViewModel.InitialiseViewModel();
                 }
+                SetupToolbar();
             }
 
             // documents read or favoured meanwhile change the lists
@@ -59,6 +60,11 @@ public partial class DocumentDistributorItemDetailPage : BasePage
         if (ViewModel.IsSubFolder)
         {
             ToolbarItems.Add(new ToolbarItem { Text = AppResources.UploadPdf, Command = new Command(async () => await UploadPdfAsync()) });
+        }
+
+        if (ViewModel.FolderAcceptsFilingFromSite)
+        {
+            ToolbarItems.Add(new ToolbarItem { Text = AppResources.New, Command = new Command(async () => await NewRecordAsync()) });
         }
     }
 
@@ -94,11 +100,28 @@ public partial class DocumentDistributorItemDetailPage : BasePage
 
         if (available)
         {
-            await Navigation.PushAsync(new PDFViewPage(documentViewModel));
+            var dataCollectorName = document.FileFromSiteDataCollectorId.HasValue ? await ViewModel.GetDataCollectorName(document.FileFromSiteDataCollectorId.Value) : string.Empty;
+            await Navigation.PushModalAsync(new PDFViewPage(documentViewModel) { DataCollectorName = dataCollectorName });
         }
         else
         {
             await DisplayAlert(AppResources.DownloadRequired, AppResources.UnableToOpenDoc_NoConnection, AppResources.OK);
+        }
+    }
+
+    /// <summary>
+    /// A new record of one of the data collectors that file into this folder, chosen in a popup.
+    /// </summary>
+    private async Task NewRecordAsync()
+    {
+        var popup = new DataCollectorSelectionPopupPage(ViewModel.FilingFromSiteDataCollectors.Values.ToArray());
+        await MopupService.Instance.PushAsync(popup);
+        var name = await popup.GetSelectedDataCollector();
+
+        if (!string.IsNullOrEmpty(name))
+        {
+            int dataCollectorId = ViewModel.FilingFromSiteDataCollectors.First(d => d.Value == name).Key;
+            await Navigation.PushModalAsync(DataCollectorSubmissionDetailPage.CreatePage(name, new DataCollectorSubmissionViewModel(dataCollectorId)));
         }
     }
 

@@ -178,7 +178,7 @@ namespace MitaNex.Mobile.ViewModels
                 {
                     LocalDiagnostics.LogEvent($"Syncing File From Site Submissio - FormSubmissionId: {Document.FileFromSiteFormSubmissionId} OneToManyGroupId: {Document.FileFromSiteOneToManySubmissionGroupId}");
                     var syncTask = SyncService.SyncFileFromSiteSubmissionAsync(Document.FileFromSiteFormSubmissionId, Document.FileFromSiteOneToManySubmissionGroupId);
-                    return await syncTask.ContinueWith(t => (!syncTask.GetAwaiter().GetResult().syncStatus.HasErrors, syncTask.GetAwaiter().GetResult().recordDeleted ? AppResources.DownloadFailed_Message : AppResources.DownloadFailed_RecordDeleted));
+                    return await syncTask.ContinueWith(t => (!syncTask.GetAwaiter().GetResult().syncStatus.HasErrors, syncTask.GetAwaiter().GetResult().recordDeleted ? AppResources.DownloadFailed_RecordDeleted : AppResources.DownloadFailed_Message));
                 }
                 return (false, AppResources.UnableToDownLoad_NoConnection);
             }

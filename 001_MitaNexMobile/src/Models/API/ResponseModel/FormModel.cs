@@ -16,6 +16,8 @@ public class FormModel : BaseResponseModel
 
     public bool? FileFromSiteMandatory { get; set; }
 
+    public string FileFromSiteFolderNames { get; set; }
+
     public bool HidePhotoLibrarySelection { get; set; }
 
     public bool PrimaryDataCollector { get; set; }
