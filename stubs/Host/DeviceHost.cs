@@ -293,7 +293,18 @@ public sealed class DeviceHost
                 return;
             }
         }
+        // a form field (found by its name) is tapped where it takes taps: on its value
+        if (VisibleDescendants(element).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is { } inner)
+        {
+            Tap(inner);
+            return;
+        }
         throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' does not respond to a tap");
+    }
+
+    private static IEnumerable<Element> VisibleDescendants(Element element)
+    {
+        return ScreenPrinter.VisibleElements(Application.Current).Where(e => ScreenPrinter.Descendants(element).Contains(e));
     }
 
     private static void LongPress(Element element)
@@ -339,9 +350,13 @@ public sealed class DeviceHost
 
     private static void Type(Element element, string text)
     {
-        // a form field's name stands for the box the user types into
-        element = element is InputView or Picker ? element
-            : ScreenPrinter.VisibleElements(Application.Current).Where(e => ScreenPrinter.Descendants(element).Contains(e)).FirstOrDefault(e => e is InputView or Picker) ?? element;
+        // a form field's name stands for the box the user types into, which shows once the field is tapped
+        if (element is not (InputView or Picker) && !VisibleDescendants(element).Any(e => e is InputView or Picker))
+        {
+            Tap(element);
+            HeadlessMainThread.RunUntilIdle();
+        }
+        element = element is InputView or Picker ? element : VisibleDescendants(element).FirstOrDefault(e => e is InputView or Picker) ?? element;
         switch (element)
         {
             case InputView input:

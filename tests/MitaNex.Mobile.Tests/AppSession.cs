@@ -60,7 +60,13 @@ public sealed class AppSession : IDisposable
         Run($"type UsernameEntry {user}", $"type PasswordEntry {password}", "tap SignInButton");
         // the home page syncs with the server as it opens: let it finish as a user would wait for it
         Assert.True(HeadlessMainThread.RunUntil(() => !ScreenPrinter.Print(Application.Current, keepMessages: true).Contains("(working...)")), "the first sync did not finish");
-        return Run("answer OK");
+        // the sync warning and the new documents notice are acknowledged
+        var screen = Run("answer OK");
+        while (HeadlessScreen.Dialogs.FirstOrDefault()?.Buttons.SequenceEqual(["OK"]) == true)
+        {
+            screen = Run("answer OK");
+        }
+        return screen;
     }
 
     /// <summary>Lets the app work until the screen shows the text, as a user waits for it; returns the screen.</summary>

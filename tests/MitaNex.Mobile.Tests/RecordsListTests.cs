@@ -38,7 +38,7 @@ public class RecordsListTests
         var screen = session.Run("tap PropertiesTapHotspot");
 
         Assert.Contains("== page DataCollectorPropertiesPage", screen);
-        Assert.Contains("\"Author\"\n  \"Jane Smith\"\n  \"Status\"\n  \"Complete\"", screen);
+        Assert.Contains("\"Author\"\n  \"Priya Patel\"\n  \"Status\"\n  \"Complete\"", screen);
         Assert.Contains("\"Revision No\"\n  \"1\"", screen);
         Assert.Contains("== page DataCollectorSubmissionListPage", session.Run("tap Back"));
     }
@@ -46,19 +46,21 @@ public class RecordsListTests
     [Fact]
     public void A_forwarded_record_reaches_the_other_users_inbox_which_closes_once_it_is_read()
     {
-        using var session = SignedInWithTwoRecords();
+        using var session = AppSession.Start();
+        session.SignIn();
+        OpenApp(session, "Site Inspection");
+        session.Run("toolbar New", "type Inspector Jane Smith", "back", "answer Save & Exit");
 
-        var screen = session.Run("swipe " + List + " 1 Forward", "item appUserList 1", "answer Yes");
-        Assert.Contains("cloud_green_rightarrow.png | [PropertiesTapHotspot] button \"\" | \"Serious\"", session.WaitFor("cloud_green_rightarrow.png"));
+        session.Run("swipe " + List + " 0 Forward", "item appUserList 1", "answer Yes");
+        Assert.Contains("cloud_red_rightarrow.png | [PropertiesTapHotspot] button \"\" | \"Jane Smith\"", session.WaitFor("cloud_red_rightarrow.png"));
 
         session.NewDevice();
-        screen = session.SignIn("admin@mitanex", "Admin2026!");
-        Assert.Contains("\"New Records Received\"", screen);
-        screen = session.Run("tap New Records Received", "answer OK", "item AllAlertsList 0", "item AllAlertsList 1", "back", "tap New Records Received");
-        Assert.Contains("\"Incident Report\" | \"Serious\" | \"December 09 2026 10:30\"", screen);
-        Assert.Contains("\"Ladder slipped at gate 3\"", session.Run("item " + List + " 0"));
+        Assert.Contains("\"New Records Received\"", session.SignIn("admin@mitanex", "Admin2026!"));
+        var screen = OpenApp(session, "New Records Received");
+        Assert.Contains("\"Site Inspection\" | \"Jane Smith\"", screen);
+        Assert.Contains("[TitleLabel] \"Site Inspection\"", session.Run("item " + List + " 0"));
 
-        screen = session.Run("tap Back");
+        screen = session.Run("tap Back", "answer Exit only", "answer Yes");
         Assert.Contains("== page MainPagePhone", screen);
         Assert.DoesNotContain("New Records Received", screen);
     }
@@ -103,27 +105,28 @@ public class RecordsListTests
 
         // the same user on a new phone gets what the server holds
         session.NewDevice();
-        session.SignIn();
-        screen = OpenIncidentReports(session);
+        session.SignIn("admin@mitanex", "Admin2026!");
+        screen = OpenApp(session, "Incident Report");
         Assert.Contains("\"Serious\"", screen);
         Assert.DoesNotContain("\"Minor\"", screen);
     }
 
+    /// <summary>Admin, who may use Incident Reports from the start of the day, with two of them made on the phone.</summary>
     private static AppSession SignedInWithTwoRecords()
     {
         var session = AppSession.Start();
-        session.SignIn();
-        OpenIncidentReports(session);
+        session.SignIn("admin@mitanex", "Admin2026!");
+        OpenApp(session, "Incident Report");
         AddIncidentReport(session, "Ladder slipped at gate 3", "2026-12-09", "10:30", 1);
         AddIncidentReport(session, "Van scraped bollard", "2026-12-08", "08:15", 0);
         return session;
     }
 
-    private static string OpenIncidentReports(AppSession session)
+    private static string OpenApp(AppSession session, string app)
     {
         // unread alerts are read before any app opens
-        session.Run("tap Incident Report", "answer OK", "item AllAlertsList 0", "item AllAlertsList 1", "back");
-        return session.Run("tap Incident Report");
+        session.Run($"tap {app}", "answer OK", "item AllAlertsList 0", "item AllAlertsList 1", "back");
+        return session.Run($"tap {app}");
     }
 
     private static void AddIncidentReport(AppSession session, string what, string date, string time, int severity)
