@@ -1,5 +1,6 @@
 extern alias server;
 using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Devices;
 using MitaNex.Host;
 using ServerHost = server::MitaNex.Server.ServerHost;
 
@@ -10,11 +11,13 @@ namespace MitaNex.Mobile.Tests;
 /// </summary>
 public sealed class AppSession : IDisposable
 {
-    private AppSession(ServerHost server, DeviceHost device, string home)
+    private readonly bool _ownsServer;
+
+    private AppSession(ServerHost server, bool ownsServer)
     {
         Server = server;
-        Device = device;
-        Home = home;
+        _ownsServer = ownsServer;
+        NewDevice();
     }
 
     public ServerHost Server { get; }
@@ -23,18 +26,24 @@ public sealed class AppSession : IDisposable
 
     public string Home { get; private set; }
 
+    /// <summary>A server of its own (seeded from seedPath) and the app on a new phone.</summary>
     public static AppSession Start(string seedPath = null)
     {
-        var server = ServerHost.StartAsync("http://127.0.0.1:0", seedPath).GetAwaiter().GetResult();
-        var home = Directory.CreateTempSubdirectory("mitanex-device-").FullName;
-        Environment.SetEnvironmentVariable("MITANEX_HOME", home);
-        return new AppSession(server, DeviceHost.Start(server.ApiUrl), home);
+        Environment.SetEnvironmentVariable("MITANEX_IDIOM", null);
+        return new AppSession(ServerHost.StartAsync("http://127.0.0.1:0", seedPath).GetAwaiter().GetResult(), true);
+    }
+
+    /// <summary>The app on a new device (a phone, or a tablet when idiom is "Tablet") against the test class's server.</summary>
+    public static AppSession Start(AppServer server, string idiom = null)
+    {
+        Environment.SetEnvironmentVariable("MITANEX_IDIOM", idiom);
+        return new AppSession(server.Host, false);
     }
 
     /// <summary>The app on a new device against the same server, as another user's phone (this device's app quits).</summary>
     public void NewDevice()
     {
-        Device.Execute("quit");
+        Device?.Execute("quit");
         Home = Directory.CreateTempSubdirectory("mitanex-device-").FullName;
         Environment.SetEnvironmentVariable("MITANEX_HOME", Home);
         Restart();
@@ -84,9 +93,41 @@ public sealed class AppSession : IDisposable
         return task.GetAwaiter().GetResult();
     }
 
+    /// <summary>Opens an app of the home list; unread alerts are read first, as the app asks.</summary>
+    public string OpenApp(string app)
+    {
+        var screen = Run($"tap {app}");
+        if (!screen.Contains("alert: \"Alerts\""))
+        {
+            return screen;
+        }
+        var alerts = int.Parse(System.Text.RegularExpressions.Regex.Match(Run("answer OK"), @"\[AllAlertsList\] list, (\d+)").Groups[1].Value);
+        for (var row = 0; row < alerts; row++)
+        {
+            Run($"item AllAlertsList {row}");
+        }
+        if (DeviceInfo.Idiom == DeviceIdiom.Phone)
+        {
+            Run("back");
+        }
+        return Run($"tap {app}");
+    }
+
     public void Dispose()
     {
         Device.Execute("quit");
-        Task.Run(() => Server.DisposeAsync().AsTask()).GetAwaiter().GetResult();
+        Environment.SetEnvironmentVariable("MITANEX_IDIOM", null);
+        if (_ownsServer)
+        {
+            Task.Run(() => Server.DisposeAsync().AsTask()).GetAwaiter().GetResult();
+        }
     }
+}
+
+/// <summary>One server replacement for the tests of a class, each on a new device (xunit's class fixture).</summary>
+public sealed class AppServer : IDisposable
+{
+    public ServerHost Host { get; } = ServerHost.StartAsync("http://127.0.0.1:0").GetAwaiter().GetResult();
+
+    public void Dispose() => Task.Run(() => Host.DisposeAsync().AsTask()).GetAwaiter().GetResult();
 }

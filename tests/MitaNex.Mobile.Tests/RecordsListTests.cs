@@ -5,27 +5,34 @@ namespace MitaNex.Mobile.Tests;
 /// properties, and the swipe actions forward, e-mail, copy, remove and delete; the inbox of records another user forwarded.
 /// </summary>
 [Collection("App")]
-public class RecordsListTests
+public class RecordsListTests : IClassFixture<AppServer>
 {
     private const string List = "formSubmissionListCollectionView";
+    private readonly AppServer _server;
+
+    public RecordsListTests(AppServer server)
+    {
+        _server = server;
+    }
 
     [Fact]
     public void Rows_show_their_headers_and_status_and_are_searched_sorted_and_opened()
     {
-        using var session = SignedInWithTwoRecords();
+        using var session = SignedIn();
+        AddIncidentReport(session, "Ladder slipped at gate 3", "2026-03-02", 1);
+        AddIncidentReport(session, "Van scraped bollard", "2026-03-03", 0);
 
-        var screen = session.Run("show");
-        Assert.Contains("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Serious\" | \"December 09 2026 10:30\"", screen);
-        Assert.Contains("list, 2 items", screen);
-        Assert.Contains("list, 1 item:", screen = session.Run("type mitaNexSearchBar minor"));
-        Assert.DoesNotContain("Serious", screen);
-        Assert.Contains("list, 2 items", session.Run("type mitaNexSearchBar"));
+        // this test's records are the ones of March; the newest shows first
+        var screen = session.Run("type mitaNexSearchBar March");
+        Assert.Contains("list, 2 items:\n    0: image File: cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Minor\" | \"March 03 2026 10:30\"", screen);
+        Assert.Contains("list, 1 item:", session.Run("type mitaNexSearchBar March 02"));
+        Assert.DoesNotContain("list, 1 item:", session.Run("type mitaNexSearchBar"));
 
-        screen = session.Run("tap sort_order_ascending.png", "tap on 1st sort", "tap sort_order_ascending.png");
-        Assert.Contains("\"on 1st sort\"\n  image File: checkmark_accessory_red.png\n  \"on 2nd sort\"", screen);
-        Assert.True(screen.IndexOf("\"Minor\"", StringComparison.Ordinal) < screen.IndexOf("\"Serious\"", StringComparison.Ordinal), screen);
+        screen = session.Run("type mitaNexSearchBar March", "tap sort_order_ascending.png", "tap on 2nd sort", "tap sort_order_ascending.png");
+        Assert.Contains("\"on 2nd sort\"\n  image File: checkmark_accessory_red.png\n  \"on 3rd sort\"", screen);
+        Assert.Contains("0: image File: cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Serious\" | \"March 02 2026 10:30\"", screen);
 
-        screen = session.Run("back", "tap Serious");
+        screen = session.Run("back", "item " + List + " 0");
         Assert.Contains("== page DataCollectorSubmissionDetailPage \"Incident Report\"", screen);
         Assert.Contains("\"Ladder slipped at gate 3\"", screen);
     }
@@ -33,11 +40,13 @@ public class RecordsListTests
     [Fact]
     public void The_status_icon_opens_the_records_properties()
     {
-        using var session = SignedInWithTwoRecords();
+        using var session = SignedIn();
+        AddIncidentReport(session, "Pallet blocking fire exit", "2026-04-02", 0);
 
-        var screen = session.Run("tap PropertiesTapHotspot");
+        var screen = session.Run("type mitaNexSearchBar April", "tap PropertiesTapHotspot");
 
         Assert.Contains("== page DataCollectorPropertiesPage", screen);
+        Assert.Contains("\"April 02 2026 10:30\"", screen);
         Assert.Contains("\"Author\"\n  \"Priya Patel\"\n  \"Status\"\n  \"Complete\"", screen);
         Assert.Contains("\"Revision No\"\n  \"1\"", screen);
         Assert.Contains("== page DataCollectorSubmissionListPage", session.Run("tap Back"));
@@ -46,9 +55,9 @@ public class RecordsListTests
     [Fact]
     public void A_forwarded_record_reaches_the_other_users_inbox_which_closes_once_it_is_read()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
         session.SignIn();
-        OpenApp(session, "Site Inspection");
+        session.OpenApp("Site Inspection");
         session.Run("toolbar New", "type Inspector Jane Smith", "back", "answer Save & Exit");
 
         session.Run("swipe " + List + " 0 Forward", "item appUserList 1", "answer Yes");
@@ -56,7 +65,7 @@ public class RecordsListTests
 
         session.NewDevice();
         Assert.Contains("\"New Records Received\"", session.SignIn("admin@mitanex", "Admin2026!"));
-        var screen = OpenApp(session, "New Records Received");
+        var screen = session.OpenApp("New Records Received");
         Assert.Contains("\"Site Inspection\" | \"Jane Smith\"", screen);
         Assert.Contains("[TitleLabel] \"Site Inspection\"", session.Run("item " + List + " 0"));
 
@@ -68,9 +77,10 @@ public class RecordsListTests
     [Fact]
     public void Email_offers_the_servers_reports_and_the_plain_email()
     {
-        using var session = SignedInWithTwoRecords();
+        using var session = SignedIn();
+        AddIncidentReport(session, "Van scraped bollard", "2026-05-02", 0);
 
-        var screen = session.Run("swipe " + List + " 0 Email");
+        var screen = session.Run("type mitaNexSearchBar May", "swipe " + List + " 0 Email");
         Assert.Contains("actionsheet: \"Select Report To Email\" [Cancel] [Incident report] [Your mobile app", screen);
         Assert.Contains("email: subject \"Incident Report\", attachments generated_report.pdf", session.Run("answer Incident report"));
 
@@ -83,18 +93,22 @@ public class RecordsListTests
     [Fact]
     public void Copy_adds_a_not_completed_copy_with_the_copyable_fields()
     {
-        using var session = SignedInWithTwoRecords();
+        using var session = SignedIn();
+        AddIncidentReport(session, "Loose handrail", "2026-06-02", 1);
 
-        var screen = session.Run("swipe " + List + " 1 Copy");
+        var screen = session.Run("type mitaNexSearchBar June", "swipe " + List + " 0 Copy");
 
-        Assert.Contains("list, 3 items", screen);
-        Assert.Contains("cloud_red.png | [PropertiesTapHotspot] button \"\" | \"Serious\"", screen);
+        Assert.Contains("list, 2 items", screen);
+        Assert.Contains("cloud_red.png | [PropertiesTapHotspot] button \"\" | \"Serious\" | \"June 02 2026 10:30\"", screen);
     }
 
     [Fact]
     public void Remove_takes_a_record_off_the_server_while_delete_only_hides_it_here()
     {
-        using var session = SignedInWithTwoRecords();
+        using var session = SignedIn();
+        AddIncidentReport(session, "Ladder slipped at gate 3", "2026-07-02", 1);
+        AddIncidentReport(session, "Van scraped bollard", "2026-07-03", 0);
+        session.Run("type mitaNexSearchBar July");
 
         session.Run("swipe " + List + " 0 Remove", "answer No");
         var screen = session.Run("swipe " + List + " 0 Remove", "answer Yes");
@@ -106,33 +120,25 @@ public class RecordsListTests
         // the same user on a new phone gets what the server holds
         session.NewDevice();
         session.SignIn("admin@mitanex", "Admin2026!");
-        screen = OpenApp(session, "Incident Report");
-        Assert.Contains("\"Serious\"", screen);
+        session.OpenApp("Incident Report");
+        screen = session.Run("type mitaNexSearchBar July");
+        Assert.Contains("\"Serious\" | \"July 02 2026 10:30\"", screen);
         Assert.DoesNotContain("\"Minor\"", screen);
     }
 
-    /// <summary>Admin, who may use Incident Reports from the start of the day, with two of them made on the phone.</summary>
-    private static AppSession SignedInWithTwoRecords()
+    /// <summary>Admin, who may use Incident Reports from the start of the day, on its records list.</summary>
+    private AppSession SignedIn()
     {
-        var session = AppSession.Start();
+        var session = AppSession.Start(_server);
         session.SignIn("admin@mitanex", "Admin2026!");
-        OpenApp(session, "Incident Report");
-        AddIncidentReport(session, "Ladder slipped at gate 3", "2026-12-09", "10:30", 1);
-        AddIncidentReport(session, "Van scraped bollard", "2026-12-08", "08:15", 0);
+        session.OpenApp("Incident Report");
         return session;
     }
 
-    private static string OpenApp(AppSession session, string app)
-    {
-        // unread alerts are read before any app opens
-        session.Run($"tap {app}", "answer OK", "item AllAlertsList 0", "item AllAlertsList 1", "back");
-        return session.Run($"tap {app}");
-    }
-
-    private static void AddIncidentReport(AppSession session, string what, string date, string time, int severity)
+    private static void AddIncidentReport(AppSession session, string what, string date, int severity)
     {
         session.Run("toolbar New", "tap What happened?: *", $"type NoteEditor {what}", "tap Done",
-            "tap When: *", $"answer {date}", $"answer {time}", "tap Severity: *", $"item optionsList {severity}", "tap Submit");
-        session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"" + (severity == 0 ? "Minor" : "Serious"));
+            "tap When: *", $"answer {date}", "answer 10:30", "tap Severity: *", $"item optionsList {severity}", "tap Submit");
+        session.WaitFor($"cloud_green.png | [PropertiesTapHotspot] button \"\" | \"{(severity == 0 ? "Minor" : "Serious")}\" | \"{DateTime.Parse(date):MMMM dd yyyy} 10:30\"");
     }
 }

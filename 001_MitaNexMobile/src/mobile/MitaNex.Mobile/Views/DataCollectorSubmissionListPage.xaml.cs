@@ -54,6 +54,19 @@ public partial class DataCollectorSubmissionListPage : ContentPage
 		{
 			ToolbarItems.Add(new ToolbarItem { Text = AppResources.New, Command = new Command(() => New_Clicked(this, EventArgs.Empty)) });
 		}
+
+		// a reload or a new order of the records keeps the search
+		if (ViewModel != null && !_filterDataGridSubscribed)
+		{
+			_filterDataGridSubscribed = true;
+			ViewModel.Items.CollectionChanged += (s, e) =>
+			{
+				if (!string.IsNullOrWhiteSpace(ViewModel.SearchText))
+				{
+					ShowItems();
+				}
+			};
+		}
 	}
 
 	protected override void OnAppearing()
@@ -133,6 +146,11 @@ public partial class DataCollectorSubmissionListPage : ContentPage
 	private void SearchBar_TextChanged(object sender, TextChangedEventArgs e)
 	{
 		ViewModel.SearchText = e.NewTextValue;
+		ShowItems();
+	}
+
+	private void ShowItems()
+	{
 		formSubmissionListCollectionView.ItemsSource = string.IsNullOrWhiteSpace(ViewModel.SearchText)
 			? ViewModel.Items
 			: ViewModel.Items.Where(i => new[] { i.HeaderLevel1Contents, i.HeaderLevel2Contents, i.HeaderLevel3Contents }
