@@ -3,18 +3,17 @@ using MitaNex.Mobile.Repository;
 namespace MitaNex.Mobile.Tests;
 
 /// <summary>
-/// A new Site Inspection filled in on a tablet (a phone's records list has no New): its calculations and branching,
+/// A new Site Inspection filled in on a tablet : its calculations and branching,
 /// its linked Incident Reports, and the draft the app keeps while it is filled in.
 /// </summary>
 [Collection("App")]
-public class RecordFormTests : IDisposable
+public class RecordFormTests : IClassFixture<AppServer>, IDisposable
 {
     private readonly AppSession _session;
 
-    public RecordFormTests()
+    public RecordFormTests(AppServer server)
     {
-        Environment.SetEnvironmentVariable("MITANEX_IDIOM", "Tablet");
-        _session = AppSession.Start();
+        _session = AppSession.Start(server, "Tablet");
     }
 
     [Fact]
@@ -79,14 +78,13 @@ public class RecordFormTests : IDisposable
     public void Dispose()
     {
         _session.Dispose();
-        Environment.SetEnvironmentVariable("MITANEX_IDIOM", null);
     }
 
     /// <summary>Signs in, reads the unread alerts (apps open only after them) and starts a Site Inspection.</summary>
     private string OpenNewSiteInspection()
     {
         _session.SignIn();
-        _session.Run("answer OK", "item appList 1", "answer OK", "item AllAlertsList 0", "item AllAlertsList 1", "refresh appList", "item appList 1");
+        _session.OpenApp("Site Inspection");
         return _session.Run("tap New");
     }
 }
