@@ -211,6 +211,8 @@ public static class ScreenPrinter
                 return $"{name}map, pins: {string.Join(", ", map.Pins.Select(p => $"{p.Label} {p.Location.Latitude:0.#####},{p.Location.Longitude:0.#####}"))}";
             case Image { Source: not null } image:
                 return $"{name}image {image.Source}";
+            case Syncfusion.Maui.Core.SfBadgeView badge:
+                return $"{name}badge {Quote(badge.BadgeText)}";
             default:
                 return null;
         }
