@@ -241,7 +241,7 @@ public partial class ImageCarouselPage : ContentPage
             };
 
             ViewModel.Images.Insert(newIndex, image);
-            _field.Value.Add(media);
+            _field.Value = _field.Value.Append(media).ToList();
             _field.AssignSortOrders(newIndex + 1);
             _field.IsDirty = true;
 

@@ -82,7 +82,8 @@ namespace MitaNex.Mobile.Controls.DataCollector
                 {
                     if (_videoField.Value.Filename is not null)
                     {
-                        DependencyService.Get<IStorageService>().DeleteFile(_videoField.Value.Filename);
+                        var storageService = DependencyService.Get<IStorageService>();
+                        storageService.DeleteFile(storageService.GetMediaPath(ApplicationVariable.CurrentUserName, _videoField.SubmissionReferenceId, _videoField.Value.Filename));
                     }
                     _videoField.Value = null;
                 }
