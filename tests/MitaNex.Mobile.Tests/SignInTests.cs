@@ -4,12 +4,19 @@ using MitaNex.Mobile.Repository;
 namespace MitaNex.Mobile.Tests;
 
 [Collection("App")]
-public class SignInTests
+public class SignInTests : IClassFixture<AppServer>
 {
+    private readonly AppServer _server;
+
+    public SignInTests(AppServer server)
+    {
+        _server = server;
+    }
+
     [Fact]
     public void The_right_password_opens_the_home_page_and_remembers_the_user()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
 
         var screen = session.SignIn();
 
@@ -24,7 +31,7 @@ public class SignInTests
     [Fact]
     public void A_wrong_password_shows_the_servers_message_and_clears_the_password()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
 
         var screen = session.Run("type UsernameEntry jane.smith", "type PasswordEntry wrong-password", "tap SignInButton");
 
@@ -36,7 +43,7 @@ public class SignInTests
     [Fact]
     public void Signing_in_without_a_password_asks_for_the_credentials()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
 
         var screen = session.Run("type UsernameEntry jane.smith", "tap SignInButton");
 
@@ -66,7 +73,7 @@ public class SignInTests
     [Fact]
     public void The_hidden_admin_page_chooses_an_api_that_still_points_at_this_machine()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
 
         session.Run("type UsernameEntry admin@mitanex", "tap LogoImage", "tap LogoImage", "tap LogoImage", "tap LogoImage", "tap LogoImage");
         var screen = session.Run("type APIPicker DEV", "tap Confirm");

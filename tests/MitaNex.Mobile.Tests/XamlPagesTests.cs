@@ -12,12 +12,19 @@ namespace MitaNex.Mobile.Tests;
 /// Every page and view of the build opens: its .xaml loads with the app's resources in place (a XAML error is a broken screen).
 /// </summary>
 [Collection("App")]
-public class XamlPagesTests
+public class XamlPagesTests : IClassFixture<AppServer>
 {
+    private readonly AppServer _server;
+
+    public XamlPagesTests(AppServer server)
+    {
+        _server = server;
+    }
+
     [Fact]
     public void Every_page_and_view_loads_its_xaml()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
         session.SignIn();
 
         var failures = new List<string>();
@@ -41,7 +48,7 @@ public class XamlPagesTests
     [Fact]
     public void A_page_gets_its_named_elements_bindings_and_translated_text_from_its_xaml()
     {
-        using var session = AppSession.Start();
+        using var session = AppSession.Start(_server);
 
         // LoginPage.xaml: x:Name fields with translated text and placeholders
         var login = session.Run("show");
