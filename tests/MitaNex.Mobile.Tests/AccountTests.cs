@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using MitaNex.Mobile.Helpers;
+using MitaNex.Mobile.Repository;
 
 namespace MitaNex.Mobile.Tests;
 
@@ -82,17 +83,17 @@ public class AccountTests : IClassFixture<AppServer>
     [Fact]
     public void Resuming_after_the_users_logout_time_signs_the_user_out()
     {
-        // the logout time (minutes after midnight) is the next full minute at least 10 s away: the app sleeps before it
-        var logoutAt = DateTime.Now.AddSeconds(10);
-        logoutAt = logoutAt.Date.AddMinutes(Math.Ceiling(logoutAt.TimeOfDay.TotalMinutes));
+        // the user's logout time is midnight (minutes after midnight: 0)
         var seed = Path.Combine(AppContext.BaseDirectory, "Data", "seed-logout.json");
         File.WriteAllText(seed, Regex.Replace(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "seed.json")),
-            @"""DeviceLogoutTimeMinutes"": \d+", $"\"DeviceLogoutTimeMinutes\": {(int)logoutAt.TimeOfDay.TotalMinutes}"));
+            @"""DeviceLogoutTimeMinutes"": \d+", "\"DeviceLogoutTimeMinutes\": 0"));
         using var session = AppSession.Start(seed);
         session.SignIn("sam.green", "Crew2026!");
 
         Assert.Contains("== page MainPagePhone", session.Run("sleep", "resume"));
-        session.Run("sleep", $"wait {Math.Max(0, (int)(logoutAt - DateTime.Now).TotalMilliseconds) + 1000}");
+        session.Run("sleep");
+        // the phone stays asleep past midnight
+        session.Wait(DependencyService.Get<IDatabaseService>().Database.SetOnSleepDateTimeAsync(DateTime.Now.AddDays(-1)).ContinueWith(_ => true));
         Assert.Contains("== page LoginPage", session.Run("resume"));
     }
 
