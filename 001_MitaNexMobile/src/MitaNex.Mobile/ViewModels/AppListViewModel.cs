@@ -349,7 +349,7 @@ public class AppListViewModel : BaseViewModel
                 items.Insert(0, app);
                 FixedItemCount++;
             }
-            Items.MergeRange(items);
+            await MainThread.InvokeOnMainThreadAsync(() => Items.MergeRange(items));
         }
         catch (Exception ex)
         {
