@@ -79,9 +79,9 @@ public sealed class AppSession : IDisposable
     }
 
     /// <summary>Lets the app work until the screen shows the text, as a user waits for it; returns the screen.</summary>
-    public string WaitFor(string text)
+    public string WaitFor(string text, int maxMs = 30000)
     {
-        Assert.True(HeadlessMainThread.RunUntil(() => ScreenPrinter.Print(Application.Current, keepMessages: true).Contains(text)),
+        Assert.True(HeadlessMainThread.RunUntil(() => ScreenPrinter.Print(Application.Current, keepMessages: true).Contains(text), maxMs),
             $"'{text}' never showed on\n{ScreenPrinter.Print(Application.Current, keepMessages: true)}");
         return Run("show");
     }

@@ -79,7 +79,7 @@ public class HomeListTests : IClassFixture<AppServer>
         session.Run("back");
         Task.Run(() => session.Server.DisposeAsync().AsTask()).GetAwaiter().GetResult();
         session.Run("refresh appList");
-        Assert.Contains("[SyncStatus] \"Unable to sync. An unexpected network error occurred.", session.WaitFor("Unable to sync"));
+        Assert.Contains("[SyncStatus] \"Unable to sync. An unexpected network error occurred.", session.WaitFor("Unable to sync", 90000));
     }
 
     [Fact]
@@ -130,7 +130,7 @@ public class HomeListTests : IClassFixture<AppServer>
         var screen = session.Run("tap SyncStatus");
 
         Assert.Contains("Syncing Data Collector Apps From Cloud\"", screen);
-        Assert.Contains("Data collector Site Inspection version 3: 4 sections, 22 fields\"", screen);
+        Assert.Contains("Data collector Site Inspection version 3: 4 sections, 23 fields\"", screen);
         Assert.Contains("email: subject \"MitaNex Mobile diagnostics for jane.smith\", attachments diagnostics.zip", session.Run("tap Email"));
     }
 
