@@ -279,7 +279,7 @@ public sealed class DeviceHost
 
         for (var current = element; current != null && current is not Page; current = current.Parent)
         {
-            if (current is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+            if (current is View view && TakesTaps(view))
             {
                 foreach (var recognizer in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList())
                 {
@@ -294,7 +294,7 @@ public sealed class DeviceHost
             }
         }
         // a form field (found by its name) is tapped where it takes taps: on its value
-        if (VisibleDescendants(element).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is { } inner)
+        if (ScreenPrinter.VisibleDescendants(element).OfType<View>().FirstOrDefault(TakesTaps) is { } inner)
         {
             Tap(inner);
             return;
@@ -302,10 +302,7 @@ public sealed class DeviceHost
         throw new HostCommandException($"'{ScreenPrinter.Describe(element)}' does not respond to a tap");
     }
 
-    private static IEnumerable<Element> VisibleDescendants(Element element)
-    {
-        return ScreenPrinter.VisibleElements(Application.Current).Where(e => ScreenPrinter.Descendants(element).Contains(e));
-    }
+    private static bool TakesTaps(View view) => view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
     private static void LongPress(Element element)
     {
@@ -351,12 +348,12 @@ public sealed class DeviceHost
     private static void Type(Element element, string text)
     {
         // a form field's name stands for the box the user types into, which shows once the field is tapped
-        if (element is not (InputView or Picker) && !VisibleDescendants(element).Any(e => e is InputView or Picker))
+        if (element is not (InputView or Picker) && !ScreenPrinter.VisibleDescendants(element).Any(e => e is InputView or Picker))
         {
             Tap(element);
             HeadlessMainThread.RunUntilIdle();
         }
-        element = element is InputView or Picker ? element : VisibleDescendants(element).FirstOrDefault(e => e is InputView or Picker) ?? element;
+        element = element is InputView or Picker ? element : ScreenPrinter.VisibleDescendants(element).FirstOrDefault(e => e is InputView or Picker) ?? element;
         switch (element)
         {
             case InputView input:
@@ -393,11 +390,6 @@ public sealed class DeviceHost
 
     private static void SelectItem(Element list, int index)
     {
-        var rows = ScreenPrinter.Rows(list);
-        if (index < 0 || index >= rows.Count)
-        {
-            throw new HostCommandException($"'{ScreenPrinter.Describe(list)}' has no item {index} ({rows.Count} items)");
-        }
         index = ItemIndex(list, index);
         switch (list)
         {
@@ -407,7 +399,7 @@ public sealed class DeviceHost
             case CollectionView collectionView:
                 // the finger lands on the row's content: a row that takes taps gets them, else the row is selected
                 var row = ScreenPrinter.AllRows(list).ElementAt(index);
-                if (ScreenPrinter.Descendants(row).Prepend(row).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is { } tappable)
+                if (ScreenPrinter.Descendants(row).Prepend(row).OfType<View>().FirstOrDefault(TakesTaps) is { } tappable)
                 {
                     Tap(tappable);
                     break;

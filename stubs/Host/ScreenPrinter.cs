@@ -113,7 +113,7 @@ public static class ScreenPrinter
         return $"{name}{element.GetType().Name}{(string.IsNullOrEmpty(text) ? string.Empty : $" {Quote(text)}")}";
     }
 
-    private static IEnumerable<Element> VisibleDescendants(Element element)
+    internal static IEnumerable<Element> VisibleDescendants(Element element)
     {
         foreach (var child in ((IVisualTreeElement)element).GetVisualChildren().OfType<Element>())
         {

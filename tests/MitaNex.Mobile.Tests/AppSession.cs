@@ -113,6 +113,14 @@ public sealed class AppSession : IDisposable
         return Run($"tap {app}");
     }
 
+    /// <summary>From a Site Inspection list on a phone: a new record with its mandatory answers (the Nth site, Yes, a signature) submitted.</summary>
+    public void SubmitSiteInspection(string date, int site, string inspector)
+    {
+        Run("toolbar New", "tap Inspection date: *", $"answer {date}", "tap Site: *", $"item optionsList {site}", $"type Inspector {inspector}",
+            "tap Is the site safe to work?: *", "item optionsList 0", "tap Inspector signature: *", "draw imageEditor 10,10 40,40", "tap Done",
+            "tap Submit", "answer Submit");
+    }
+
     public void Dispose()
     {
         Device.Execute("quit");

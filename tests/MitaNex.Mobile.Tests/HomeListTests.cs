@@ -68,8 +68,7 @@ public class HomeListTests : IClassFixture<AppServer>
         using var session = AppSession.Start();
         session.SignIn("admin@mitanex", "Admin2026!");
         session.OpenApp("Site Inspection");
-        session.Run("toolbar New", "tap Inspection date: *", "answer 2026-12-01", "tap Site: *", "item optionsList 0", "type Inspector Rory Arrival",
-            "tap Is the site safe to work?: *", "item optionsList 0", "tap Inspector signature: *", "draw imageEditor 10,10 50,50", "tap Done", "tap Submit", "answer Submit");
+        session.SubmitSiteInspection("2026-12-01", 0, "Rory Arrival");
         session.WaitFor("cloud_green.png");
 
         session.NewDevice();

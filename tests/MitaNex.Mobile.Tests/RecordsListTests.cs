@@ -43,9 +43,7 @@ public class RecordsListTests : IClassFixture<AppServer>
         using var session = AppSession.Start(_server);
         session.SignIn();
         session.OpenApp("Site Inspection");
-        session.Run("toolbar New", "tap Inspection date: *", "answer 2026-12-10", "tap Site: *", "item optionsList 1", "type Inspector Rita Resubmit",
-            "tap Is the site safe to work?: *", "item optionsList 0", "tap Inspector signature: *", "draw imageEditor 10,10 40,40", "tap Done",
-            "tap Submit", "answer Submit");
+        session.SubmitSiteInspection("2026-12-10", 1, "Rita Resubmit");
         session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmit\"");
 
         session.Run("type mitaNexSearchBar Rita Resubmit", "item " + List + " 0", "type Inspector Rita Resubmitted", "tap Submit", "answer Submit");

@@ -19,11 +19,11 @@ public partial class DataCollectorSubmissionListPage : ContentPage
 	public DataCollectorSubmissionListPage()
 	{
 		ItemSelectedCommand = new Command<DataCollectorSubmissionItem>(async item => await OpenSubmissionAsync(item));
-		DeleteCommand = new Command<SwipeView>(async swipeView => await DeleteSubmissionAsync(swipeView.BindingContext as DataCollectorSubmissionItem));
-		RemoveCommand = new Command<SwipeView>(async swipeView => await RemoveSubmissionAsync(swipeView.BindingContext as DataCollectorSubmissionItem));
-		ForwardCommand = new Command<SwipeView>(async swipeView => await ForwardSubmissionAsync(swipeView.BindingContext as DataCollectorSubmissionItem));
-		EmailCommand = new Command<SwipeView>(async swipeView => await ViewModel.CreateEmail(swipeView.BindingContext as DataCollectorSubmissionItem));
-		CopyCommand = new Command<SwipeView>(async swipeView => await ViewModel.CopySubmission((swipeView.BindingContext as DataCollectorSubmissionItem).Reference));
+		DeleteCommand = SwipeCommand(DeleteSubmissionAsync);
+		RemoveCommand = SwipeCommand(RemoveSubmissionAsync);
+		ForwardCommand = SwipeCommand(ForwardSubmissionAsync);
+		EmailCommand = SwipeCommand(item => ViewModel.CreateEmail(item));
+		CopyCommand = SwipeCommand(item => ViewModel.CopySubmission(item.Reference));
 
 		InitializeComponent();
 
@@ -44,6 +44,12 @@ public partial class DataCollectorSubmissionListPage : ContentPage
 	public Command CopyCommand { get; }
 
 	private DataCollectorSubmissionListViewModel ViewModel => BindingContext as DataCollectorSubmissionListViewModel;
+
+	/// <summary>
+	/// A row's swipe action: its parameter is the row's swipe view, whose binding context is the record.
+	/// </summary>
+	private static Command SwipeCommand(Func<DataCollectorSubmissionItem, Task> action) =>
+		new Command<SwipeView>(async swipeView => await action((DataCollectorSubmissionItem)swipeView.BindingContext));
 
 	protected override void OnBindingContextChanged()
 	{
