@@ -453,7 +453,8 @@ public sealed class DeviceHost
         var swipeView = ScreenPrinter.Descendants(rows[index]).Prepend(rows[index]).OfType<SwipeView>().FirstOrDefault()
             ?? throw new HostCommandException($"item {index} cannot be swiped");
         var items = new[] { swipeView.LeftItems, swipeView.RightItems, swipeView.TopItems, swipeView.BottomItems }
-            .Where(i => i != null).SelectMany(i => i);
+            .Where(i => i != null).SelectMany(i => i)
+            .Where(i => i is not SwipeItem { IsVisible: false } and not VisualElement { IsVisible: false });
         foreach (var item in items)
         {
             switch (item)

@@ -77,6 +77,20 @@ public class DocumentTests : IClassFixture<AppServer>
     }
 
     [Fact]
+    public void A_document_that_cannot_be_downloaded_gives_the_download_message_and_the_library_stays_open()
+    {
+        using var session = AppSession.Start();
+        session.SignIn();
+        session.OpenApp("Health and Safety Library");
+        File.Delete(Path.Combine(session.Home, "files", "jane.smith", "documents", "1", "82000000-0000-4000-8000-000000000001.pdf"));
+        Task.Run(() => session.Server.DisposeAsync().AsTask()).GetAwaiter().GetResult();
+
+        session.Run("tap Policies", "item documentList 0");
+        Assert.Contains("alert: \"Download Required\"", session.WaitFor("Download Required", 60000));
+        Assert.Contains("0: \"Site Safety Rules\"", session.Run("answer OK"));
+    }
+
+    [Fact]
     public void A_record_published_in_a_library_becomes_its_document_and_downloads_into_its_list()
     {
         using var session = AppSession.Start(_server);

@@ -30,6 +30,8 @@ public class FieldEditorTests : IClassFixture<AppServer>
         Assert.NotEqual(original, edited);
         Assert.True(Brightness(original, 300, 150) - Brightness(edited, 300, 150) > 100, "the pen stroke is not in the saved image");
         Assert.Contains("\"Hazard photos:\"\n  \"Last captured", session.Run("tap Back"));
+        Assert.Contains("== page ImageCarouselPage", session.Run("tap Hazard photos:", "answer Existing", "back", "tap Hazard photos:", "answer Existing"));
+        session.Run("back");
 
         // the record, saved and opened again, holds the edited photo with its comment
         session.Run("tap BackButtonToolbar", "answer Save & Exit", "item formSubmissionListCollectionView 0", "tap Hazard photos:", "answer Existing");
@@ -46,6 +48,8 @@ public class FieldEditorTests : IClassFixture<AppServer>
         var screen = session.Run("location 51.5072 -0.1276", "tap Inspector signature: *", "draw imageEditor 100,100 500,100", "tap ToolbarDoneButton");
         Assert.Matches("\"Inspector signature: \\*\"\n  \"Captured .*\"\n  image File: signature_icon.png", screen);
         Assert.True(Brightness(Assert.Single(MediaFiles(session)), 300, 100) < 100, "the signature is not in the saved image");
+        Assert.Contains("== page DrawingPage", session.Run("tap Inspector signature: *", "back", "tap Inspector signature: *"));
+        session.Run("back");
 
         // the saved record holds where it was signed
         screen = session.Run("tap BackButtonToolbar", "answer Save & Exit", "item formSubmissionListCollectionView 0");
@@ -88,7 +92,8 @@ public class FieldEditorTests : IClassFixture<AppServer>
         Assert.Contains("\"Hazard details:\"\n  \"Loose paving by the gate\"",
             session.Run("tap Hazard details:", "type NoteEditor Loose paving by the gate", "tap DoneButton"));
 
-        var screen = session.Run("tap Hazard details:", "type NoteEditor Nothing found", "tap CancelButton");
+        Assert.Contains("[NoteEditor] text box \"Loose paving by the gate\"", session.Run("tap Hazard details:", "back", "tap Hazard details:"));
+        var screen = session.Run("type NoteEditor Nothing found", "tap CancelButton");
         Assert.Contains("\"Hazard details:\"\n  \"Loose paving by the gate\"", screen);
         Assert.DoesNotContain("Nothing found", screen);
     }
@@ -101,7 +106,7 @@ public class FieldEditorTests : IClassFixture<AppServer>
         Assert.Contains("[optionsList] list, 1 item:\n    0: \"Hilltop Quarry\"", session.Run("tap Site: *", "type mitaNexSearchBar quar"));
         Assert.Contains("\"Site: *\"\n  \"Hilltop Quarry\"", session.Run("item optionsList 0"));
 
-        Assert.Contains("2: \"Hilltop Quarry\" | image File: checkmark_accessory_red.png", session.Run("tap Site: *"));
+        Assert.Contains("2: \"Hilltop Quarry\" | image File: checkmark_accessory_red.png", session.Run("tap Site: *", "back", "tap Site: *"));
         Assert.Contains("\"Site: *\"\n  \"Inspector: *\"", session.Run("tap Clear"));
     }
 

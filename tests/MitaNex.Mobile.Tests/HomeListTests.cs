@@ -34,7 +34,13 @@ public class HomeListTests : IClassFixture<AppServer>
     {
         using var session = AppSession.Start(_server, "Tablet");
         var before = session.SignIn();
+        // a library folder that takes records offers only the data collectors the home list shows
+        session.OpenApp("Health and Safety Library");
+        var popup = session.Run("tap Site records", "toolbar New").ReplaceLineEndings("\n");
+        Assert.Contains("\"Please select a data collector\"\n  \"Site Inspection\"", popup);
+        Assert.DoesNotContain("\"Incident Report\"", popup);
 
+        session.Run("back");
         session.OpenApp("Site Inspection");
         var after = session.Run("tap New", "tap SubmitButtonToolbarItem", "answer Forward", "item appUserList 2", "answer Yes");
 
@@ -75,7 +81,8 @@ public class HomeListTests : IClassFixture<AppServer>
         session.SignIn();
         Assert.Contains("\"Northgate Depot\" | \"December 01 2026\" | \"Rory Arrival\"", session.OpenApp("Site Inspection"));
 
-        session.Run("back");
+        // a pull after the records page was open syncs, and so does the next one
+        session.Run("back", "refresh appList");
         Task.Run(() => session.Server.DisposeAsync().AsTask()).GetAwaiter().GetResult();
         session.Run("refresh appList");
         Assert.Contains("[SyncStatus] \"Unable to sync. An unexpected network error occurred.", session.WaitFor("Unable to sync", 90000));

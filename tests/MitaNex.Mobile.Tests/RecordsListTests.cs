@@ -1,3 +1,5 @@
+using System.IO.Compression;
+
 namespace MitaNex.Mobile.Tests;
 
 /// <summary>
@@ -38,7 +40,7 @@ public class RecordsListTests : IClassFixture<AppServer>
     }
 
     [Fact]
-    public void A_submitted_record_opened_from_its_row_is_edited_and_resubmitted()
+    public void A_synced_record_is_emailed_with_its_signature_then_opened_edited_and_resubmitted()
     {
         using var session = AppSession.Start(_server);
         session.SignIn();
@@ -46,7 +48,14 @@ public class RecordsListTests : IClassFixture<AppServer>
         session.SubmitSiteInspection("2026-12-10", 1, "Rita Resubmit");
         session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmit\"");
 
-        session.Run("type mitaNexSearchBar Rita Resubmit", "item " + List + " 0", "type Inspector Rita Resubmitted", "tap Submit", "answer Submit");
+        // the plain e-mail of the synced record carries its signature
+        var mail = session.Run("type mitaNexSearchBar Rita Resubmit", "swipe " + List + " 0 Email", "answer Your mobile app");
+        using (var zip = ZipFile.OpenRead(Path.Combine(session.Home, "files", "tempfiles.zip")))
+        {
+            Assert.Contains($"<br/>{Assert.Single(zip.Entries).Name}", mail);
+        }
+
+        session.Run("item " + List + " 0", "type Inspector Rita Resubmitted", "tap Submit", "answer Submit");
         session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmitted\"");
 
         Assert.Contains("\"Revision No\"\n  \"2\"", session.Run("tap PropertiesTapHotspot"));

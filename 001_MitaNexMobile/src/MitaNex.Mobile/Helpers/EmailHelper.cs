@@ -37,7 +37,7 @@ public static class EmailHelper
 
                 foreach (var filename in MediaFilenames(field).Where(f => !string.IsNullOrEmpty(f)))
                 {
-                    var path = storageService.GetMediaPath(ApplicationVariable.CurrentUserName, field.DataCollectorSubmissionField.DataCollectorSubmissionLocalReferenceID, filename);
+                    var path = storageService.GetMediaPathTryAlternate(ApplicationVariable.CurrentUserName, field.DataCollectorSubmissionField.DataCollectorSubmissionLocalReferenceID, filename);
 
                     if (File.Exists(path) && !imageFilenamesToPaths.ContainsKey(path))
                     {

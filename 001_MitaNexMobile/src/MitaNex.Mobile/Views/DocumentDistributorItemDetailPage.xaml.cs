@@ -1,4 +1,5 @@
 using MitaNex.Mobile.Diagnostics;
+using MitaNex.Mobile.Enums;
 using MitaNex.Mobile.Models;
 using MitaNex.Mobile.Resources.Translations;
 using MitaNex.Mobile.ViewModels;
@@ -110,11 +111,12 @@ public partial class DocumentDistributorItemDetailPage : BasePage
     }
 
     /// <summary>
-    /// A new record of one of the data collectors that file into this folder, chosen in a popup.
+    /// A new record of one of the data collectors that file into this folder and that the home list shows, chosen in a popup.
     /// </summary>
     private async Task NewRecordAsync()
     {
-        var popup = new DataCollectorSelectionPopupPage(ViewModel.FilingFromSiteDataCollectors.Values.ToArray());
+        var shown = ViewModel.RootViewModel.Items.Where(i => i.AppType == AppType.DataCollector && i.IsVisible).Select(i => i.AppID);
+        var popup = new DataCollectorSelectionPopupPage(ViewModel.FilingFromSiteDataCollectors.Where(d => shown.Contains(d.Key)).Select(d => d.Value).ToArray());
         await MopupService.Instance.PushAsync(popup);
         var name = await popup.GetSelectedDataCollector();
 

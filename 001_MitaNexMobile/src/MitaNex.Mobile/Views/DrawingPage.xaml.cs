@@ -249,8 +249,7 @@ public partial class DrawingPage : ContentPage
             }
             else
             {
-                base.OnBackButtonPressed();
-                return false;
+                BackClicked();
             }
         }
         catch (Exception ex)

@@ -81,6 +81,12 @@ namespace MitaNex.Mobile.Views
 
 
         }
+
+        protected override bool OnBackButtonPressed()
+        {
+            ToolbarItem_CancelClicked(this, EventArgs.Empty);
+            return true;
+        }
         #endregion
     }
 }

@@ -152,8 +152,8 @@ public partial class SelectOptionPage
             return true;
         }
 
-        base.OnBackButtonPressed();
-        return false;
+        ToolbarItem_BackClicked(this, EventArgs.Empty);
+        return true;
     }
 
     public void Dispose()

@@ -269,7 +269,8 @@ public partial class ImageCarouselPage : ContentPage
             return true;
         }
 
-        return base.OnBackButtonPressed();
+        ToolbarItem_BackClicked(this, EventArgs.Empty);
+        return true;
     }
 
     public void Dispose()

@@ -19,6 +19,7 @@ internal sealed class BindingExpression
     private readonly List<(INotifyPropertyChanged Source, PropertyChangedEventHandler Handler)> _subscriptions = new();
     private bool _active;
     private bool _writingBack;
+    private bool _changedWhileWritingBack;
     private bool _appliedOnce;
     private object _lastSource;
 
@@ -134,6 +135,7 @@ internal sealed class BindingExpression
             return;
         }
         _writingBack = true;
+        _changedWhileWritingBack = false;
         try
         {
             last.TrySet(owner, converted);
@@ -141,6 +143,11 @@ internal sealed class BindingExpression
         finally
         {
             _writingBack = false;
+        }
+        // as MAUI does, a source that changed again while it was being written (a setter or a handler it set off) is applied
+        if (_changedWhileWritingBack && TryWalk(source, parts, parts.Length, out var now) && !Equals(now, converted))
+        {
+            OnSourceChanged();
         }
     }
 
@@ -262,6 +269,10 @@ internal sealed class BindingExpression
 
     private void OnSourceChanged()
     {
+        if (_writingBack)
+        {
+            _changedWhileWritingBack = true;
+        }
         if (!_active || _writingBack)
         {
             return;

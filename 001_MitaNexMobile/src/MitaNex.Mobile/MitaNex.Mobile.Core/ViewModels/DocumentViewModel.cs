@@ -116,7 +116,7 @@ namespace MitaNex.Mobile.ViewModels
                         await downloadRequiredConfirmation();
                     }
 
-                    await syncTask.ContinueWith(t => !syncTask.GetAwaiter().GetResult().HasErrors);
+                    return await syncTask.ContinueWith(t => !syncTask.GetAwaiter().GetResult().HasErrors);
                 }
                 else
                 {
