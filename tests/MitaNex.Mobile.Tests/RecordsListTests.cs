@@ -40,7 +40,7 @@ public class RecordsListTests : IClassFixture<AppServer>
     }
 
     [Fact]
-    public void A_synced_record_is_emailed_with_its_signature_then_opened_edited_and_resubmitted()
+    public void A_submitted_record_opened_from_its_row_is_edited_and_resubmitted()
     {
         using var session = AppSession.Start(_server);
         session.SignIn();
@@ -48,14 +48,7 @@ public class RecordsListTests : IClassFixture<AppServer>
         session.SubmitSiteInspection("2026-12-10", 1, "Rita Resubmit");
         session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmit\"");
 
-        // the plain e-mail of the synced record carries its signature
-        var mail = session.Run("type mitaNexSearchBar Rita Resubmit", "swipe " + List + " 0 Email", "answer Your mobile app");
-        using (var zip = ZipFile.OpenRead(Path.Combine(session.Home, "files", "tempfiles.zip")))
-        {
-            Assert.Contains($"<br/>{Assert.Single(zip.Entries).Name}", mail);
-        }
-
-        session.Run("item " + List + " 0", "type Inspector Rita Resubmitted", "tap Submit", "answer Submit");
+        session.Run("type mitaNexSearchBar Rita Resubmit", "item " + List + " 0", "type Inspector Rita Resubmitted", "tap Submit", "answer Submit");
         session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmitted\"");
 
         Assert.Contains("\"Revision No\"\n  \"2\"", session.Run("tap PropertiesTapHotspot"));
@@ -102,7 +95,7 @@ public class RecordsListTests : IClassFixture<AppServer>
     public void Email_offers_the_servers_reports_and_the_plain_email()
     {
         using var session = SignedIn();
-        AddIncidentReport(session, "Van scraped bollard", "2026-05-02", 0);
+        AddIncidentReport(session, "Van scraped bollard", "2026-05-02", 0, Path.Combine(AppContext.BaseDirectory, "signature_template.png"));
 
         var screen = session.Run("type mitaNexSearchBar May", "swipe " + List + " 0 Email");
         Assert.Contains("actionsheet: \"Select Report To Email\" [Cancel] [Incident report] [Your mobile app", screen);
@@ -112,6 +105,8 @@ public class RecordsListTests : IClassFixture<AppServer>
         Assert.Contains("email: subject \"Incident Report\", body \"<html>", screen);
         Assert.Contains("Van scraped bollard", screen);
         Assert.Contains("attachments tempfiles.zip", screen);
+        using var zip = ZipFile.OpenRead(Path.Combine(session.Home, "files", "tempfiles.zip"));
+        Assert.Contains($"<br/>{Assert.Single(zip.Entries).Name}", screen);
     }
 
     [Fact]
@@ -159,10 +154,15 @@ public class RecordsListTests : IClassFixture<AppServer>
         return session;
     }
 
-    private static void AddIncidentReport(AppSession session, string what, string date, int severity)
+    private static void AddIncidentReport(AppSession session, string what, string date, int severity, string photo = null)
     {
         session.Run("toolbar New", "tap What happened?: *", $"type NoteEditor {what}", "tap Done",
-            "tap When: *", $"answer {date}", "answer 10:30", "tap Severity: *", $"item optionsList {severity}", "tap Submit");
+            "tap When: *", $"answer {date}", "answer 10:30", "tap Severity: *", $"item optionsList {severity}");
+        if (photo != null)
+        {
+            session.Run($"pick {photo}", "tap Photos:", "answer Take a new photo");
+        }
+        session.Run("tap Submit");
         session.WaitFor($"cloud_green.png | [PropertiesTapHotspot] button \"\" | \"{(severity == 0 ? "Minor" : "Serious")}\" | \"{DateTime.Parse(date):MMMM dd yyyy} 10:30\"");
     }
 }

@@ -28,6 +28,7 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
     public bool sortOn3rd;
     private Dictionary<int, DataCollector> _dataCollectorDict;
     private readonly Dictionary<int, bool> _dataCollectorIsCopyableDict;
+    private bool _reloadRequested;
 
     // Caches for cascaded column and option lookups
     private Dictionary<int, List<GlobalDataFieldCascadingColumn>> _cascadingColumnsCache = [];
@@ -521,7 +522,11 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
     private async Task ExecuteLoadItemsCommand()
     {
         if (IsBusy)
+        {
+            // a record that changed while the list loads (its media just sent) is shown once this load is done
+            _reloadRequested = true;
             return;
+        }
 
         IsBusy = true;
 
@@ -628,6 +633,11 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
         finally
         {
             IsBusy = false;
+            if (_reloadRequested)
+            {
+                _reloadRequested = false;
+                LoadItemsCommand.Execute(null);
+            }
         }
     }
 
