@@ -59,7 +59,8 @@ public class SignInTests : IClassFixture<AppServer>
             .Replace("\"MinimumVersion\": \"2.0.0\"", "\"MinimumVersion\": \"3.0.0\"").Replace("\"LatestVersion\": \"2.26.8\"", "\"LatestVersion\": \"3.0.0\""));
         using var session = AppSession.Start(seed);
 
-        Assert.Contains("please update", session.Run("show"));
+        // the version check answers while the app starts
+        session.WaitFor("please update");
         // the alert takes every touch until it is answered: signing in past it is refused
         Assert.Contains("! the alert", session.Run("type UsernameEntry jane.smith"));
         Assert.Contains("! the alert", session.Run("tap SignInButton"));
