@@ -95,8 +95,8 @@ namespace MitaNex.Mobile.Repository
                 if (!hasExactRecord && formSubmissionsID != null)
                 {
                     var count = await database.Table<DataCollectorSubmission>().Where(s =>
-                          (s.DataCollectorSubmissionID == formSubmissionsID && !s.IsDeletedInApp && (s.Status == (int)DataCollectorApprovalStatusType.Submitted || s.Status == (int)DataCollectorApprovalStatusType.Rejected))
-                          || (isDeletedInCloud && s.Status == (int)DataCollectorApprovalStatusType.Approved))
+                          s.DataCollectorSubmissionID == formSubmissionsID && ((!s.IsDeletedInApp && (s.Status == (int)DataCollectorApprovalStatusType.Submitted || s.Status == (int)DataCollectorApprovalStatusType.Rejected))
+                          || (isDeletedInCloud && s.Status == (int)DataCollectorApprovalStatusType.Approved)))
                       .CountAsync();
                     if (count > 0)
                     {
