@@ -255,20 +255,20 @@ public class BaseFieldControl : StackLayout
 
     public bool IsLinkedApp =>
         !ViewModel.DataCollectorSubmission.IsLinkedAppChild &&
-        (Field.DataCollectorField.IsLinkedApp || Section.IsLinkedApp || ViewModel.DataCollector.IsLinkedApp);
+        (Field.DataCollectorField.IsLinkedApp || Section?.IsLinkedApp == true || ViewModel.DataCollector.IsLinkedApp);
 
     public int? LinkedAppFormId => Field.DataCollectorField.LinkedAppFormId ??
-                                   Section.LinkedAppFormId ?? ViewModel.DataCollector.LinkedAppFormId;
+                                   Section?.LinkedAppFormId ?? ViewModel.DataCollector.LinkedAppFormId;
 
     public string? LinkedAppResponseFieldValue => Field.DataCollectorField.LinkedAppResponseFieldValue ??
-                                                  Section.LinkedAppResponseFieldValue ??
+                                                  Section?.LinkedAppResponseFieldValue ??
                                                   ViewModel.DataCollector.LinkedAppResponseFieldValue;
 
-    public string? LinkedAppText => Field.DataCollectorField.LinkedAppLinkedText ?? Section.LinkedAppLinkedText ??
+    public string? LinkedAppText => Field.DataCollectorField.LinkedAppLinkedText ?? Section?.LinkedAppLinkedText ??
                                     ViewModel.DataCollector.LinkedAppLinkedText;
 
     public Guid[] LinkedAppSummaryFields => (Field.DataCollectorField.LinkedAppSummaryLabelFields ??
-                                             Section.LinkedAppSummaryLabelFields ??
+                                             Section?.LinkedAppSummaryLabelFields ??
                                              ViewModel.DataCollector.LinkedAppSummaryLabelFields).Split(",").Where(s =>
         !string.IsNullOrEmpty(s)).Select(s => Guid.Parse(s)).ToArray();
 
@@ -396,20 +396,20 @@ public class BaseFieldControl : StackLayout
 
     public async Task DisplayAlert(string title, string message, string accept)
     {
-        await GetParentPage()?.DisplayAlert(title, message, accept);
+        await (GetParentPage()?.DisplayAlert(title, message, accept) ?? Task.CompletedTask);
     }
 
     protected async Task<bool> DisplayAlert(string title, string message, string accept, string cancel)
     {
         var page = GetParentPage();
-        var val = await page?.DisplayAlert(title, message, accept, cancel);
+        var val = await (page?.DisplayAlert(title, message, accept, cancel) ?? Task.FromResult(false));
         return val;
     }
 
     protected async Task<string> DisplayActionSheet(string title, string cancel, string destruction,
         params string[] buttons)
     {
-        return await GetParentPage()?.DisplayActionSheet(title, cancel, destruction, buttons);
+        return await (GetParentPage()?.DisplayActionSheet(title, cancel, destruction, buttons) ?? Task.FromResult<string>(null));
     }
 
     protected virtual void ConstructField(StackLayout containerLayout, MitaNex.Mobile.Models.Domain.Forms.Field field)
