@@ -339,8 +339,9 @@ namespace MitaNex.Mobile.API
         {
             var uri = ToUri(route);
             var json = body == null ? null : JsonConvert.SerializeObject(body, _jsonSettings);
-            var apiKey = ApplicationVariable.APIKey;
-            var token = ApplicationVariable.CurrentUserToken;
+            var isApiHost = Uri.Compare(uri, ToUri(string.Empty), UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0;
+            var apiKey = isApiHost ? ApplicationVariable.APIKey : null;
+            var token = isApiHost ? ApplicationVariable.CurrentUserToken : null;
 
             try
             {
@@ -348,7 +349,10 @@ namespace MitaNex.Mobile.API
                 {
                     using var request = new HttpRequestMessage(method, uri);
                     request.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-                    request.Headers.Add(ApiKeyHeader, apiKey);
+                    if (apiKey != null)
+                    {
+                        request.Headers.Add(ApiKeyHeader, apiKey);
+                    }
                     if (!string.IsNullOrEmpty(token))
                     {
                         request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
