@@ -149,6 +149,7 @@ public class SketchFieldControl : BaseFieldControl
         catch (Exception ex)
         {
             Logging.LogException(ex);
+            IsBusy = false;
             ViewModel.IsBusy = false;
         }
     }
