@@ -86,6 +86,10 @@ namespace MitaNex.Mobile.Controls.DataCollector
                         storageService.DeleteFile(storageService.GetMediaPath(ApplicationVariable.CurrentUserName, _videoField.SubmissionReferenceId, _videoField.Value.Filename));
                     }
                     _videoField.Value = null;
+                    _videoField.IsDirty = true;
+
+                    OnFieldValueChanged(new FieldValueChangedEventArgs(_videoField.DataCollectorField.DataCollectorFieldReferenceID, _videoField));
+                    await ViewModel.PersistDraftSubmission(_videoField);
                 }
             }
             else
@@ -205,6 +209,7 @@ namespace MitaNex.Mobile.Controls.DataCollector
             catch (Exception ex)
             {
                 Logging.LogException(ex, "Add Video(1)");
+                ViewModel.IsBusy = false;
                 await DisplayAlert(AppResources.Error, AppResources.ImageFromCameraFailed, AppResources.OK);
             }
             return media;
