@@ -31,10 +31,12 @@ namespace MitaNex.Mobile.Converters
                 if(stringValue.Contains("hours"))
                 {
                     hours = decimal.Parse(stringValue.Substring(0, stringValue.IndexOf(" hours")));
-                    minutes = decimal.Parse(stringValue.Substring(stringValue.IndexOf(", ") + 2, stringValue.IndexOf(" minutes") - (stringValue.IndexOf(", ") + 2)));
+                    if (stringValue.Contains(" minutes"))
+                        minutes = decimal.Parse(stringValue.Substring(stringValue.IndexOf(", ") + 2, stringValue.IndexOf(" minutes") - (stringValue.IndexOf(", ") + 2)));
                 } else
                 {
-                   minutes = decimal.Parse(stringValue.Substring(0, stringValue.IndexOf(" minutes")));
+                   if (stringValue.Contains(" minutes"))
+                       minutes = decimal.Parse(stringValue.Substring(0, stringValue.IndexOf(" minutes")));
                 }
                 return hours + minutes / 60;
             }
