@@ -135,7 +135,7 @@ namespace MitaNex.Mobile.ViewModels
         {
             Document.ReadDateTime = DateTimeHelper.NowCorrected();
             await UserDatabase.SetDocumentReadAsync(Document.Reference, Document.ReadDateTime.Value);
-            await RootViewModel?.RefreshUnreadDocumentsInListAsync();
+            if (RootViewModel is not null) await RootViewModel.RefreshUnreadDocumentsInListAsync();
             SyncService.SyncDocumentReadConfirmationAsync();
         }
 
@@ -143,7 +143,7 @@ namespace MitaNex.Mobile.ViewModels
         {
             Document.IsFavourite = !Document.IsFavourite;
             await UserDatabase.SetFavouriteStatusAsync(Document.Reference, Document.IsFavourite);
-            await RootViewModel?.RefreshFavouritesInListAsync();
+            if (RootViewModel is not null) await RootViewModel.RefreshFavouritesInListAsync();
             SyncService.SyncDocumentFavouriteAsync();
         }
 
