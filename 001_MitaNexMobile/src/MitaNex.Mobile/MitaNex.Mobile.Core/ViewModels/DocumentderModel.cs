@@ -266,7 +266,7 @@ namespace MitaNex.Mobile.ViewModels
                 {
                     LocalDiagnostics.LogEvent($"Syncing File From Site Submission - ForsmSubmissionId: {fileFromSiteFormSubmissionId} OneToManyGroupId: {fileFromSiteOneToManyGroupId}");
                     var syncTask = SyncService.SyncFileFromSiteSubmissionAsync(fileFromSiteFormSubmissionId, fileFromSiteOneToManyGroupId);
-                    return await syncTask.ContinueWith(t => (!syncTask.GetAwaiter().GetResult().syncStatus.HasErrors, syncTask.GetAwaiter().GetResult().recordDeleted ? AppResources.DownloadFailed_Message : AppResources.DownloadFailed_RecordDeleted));
+                    return await syncTask.ContinueWith(t => (!syncTask.GetAwaiter().GetResult().syncStatus.HasErrors, syncTask.GetAwaiter().GetResult().recordDeleted ? AppResources.DownloadFailed_RecordDeleted : AppResources.DownloadFailed_Message));
                 }
             }
             else
