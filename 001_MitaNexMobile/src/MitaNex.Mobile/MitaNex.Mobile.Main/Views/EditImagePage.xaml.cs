@@ -186,6 +186,12 @@ public partial class EditImagePage : ContentPage
     protected override bool OnBackButtonPressed()
     {
         imageEditor.IsVisible = false; // Inverted so page stays open longer for animation
+        if (_taskCompletionSource != null)
+        {
+            _taskCompletionSource.SetResult((false, null));
+            _taskCompletionSource = null;
+            return true;
+        }
         base.OnBackButtonPressed();
         return false;
     }
