@@ -124,9 +124,9 @@ namespace MitaNex.Mobile.Models.Domain.Forms
         {
             if (DataCollectorSubmissionMedia?.Any() is true)
             {
-                if (Value is null || Value.Filename != DataCollectorSubmissionMedia.First().FileName)
+                foreach (var media in DataCollectorSubmissionMedia.Where(m => Value is null || Value.Filename != m.FileName))
                 {
-                    DataCollectorSubmissionMedia.First().IsDeleted = true;
+                    media.IsDeleted = true;
                 }
             }
 
