@@ -1382,8 +1382,8 @@ public class DataCollectorSubmissionViewModel : BaseViewModel
                             if (updatedField.DataCollectorField.FieldType == (int)DataCollectorControlType.Select)
                             {
                                 var options = await GetSelectOptionsCached(linkedAppfield.DataCollectorFieldReferenceID);
-                                SelectOption option = options.FirstOrDefault(o => o.Title == ((SelectField)updatedField).Value.Title);
-                                linkedAppfield.SubmissionValue = OptionHelper.SerialiseOptions(new SelectOption[] { option });
+                                SelectOption option = options.FirstOrDefault(o => o.Title == ((SelectField)updatedField).Value?.Title);
+                                linkedAppfield.SubmissionValue = option == null ? null : OptionHelper.SerialiseOptions(new SelectOption[] { option });
                             }
                             else if (updatedField.DataCollectorField.FieldType == (int)DataCollectorControlType.MultipleSelect)
                             {
