@@ -16,6 +16,8 @@ public class DataCollectorSubmissionRepeatedSection
         DataCollectorSubmissionSectionInstanceID = source.DataCollectorSubmissionSectionInstanceID;
         OrderIndex = source.OrderIndex;
         IsOrphanedOneToManySection = source.IsOrphanedOneToManySection;
+        SectionDataCollectorImageID = source.SectionDataCollectorImageID;
+        RepeatIndex = source.RepeatIndex;
     }
 
     [PrimaryKey]
