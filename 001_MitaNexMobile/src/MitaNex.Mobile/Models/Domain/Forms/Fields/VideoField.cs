@@ -241,7 +241,7 @@ namespace MitaNex.Mobile.Models.Domain.Forms
 						return true;
 					// if this is a downloaded file, there will be a URL, but no filename. We have to check the datacollectorsubmissionmedia object for this.
 					else
-						return !string.IsNullOrEmpty(this.DataCollectorSubmissionMedia[0]?.Url);
+						return !string.IsNullOrEmpty(this.DataCollectorSubmissionMedia?.FirstOrDefault()?.Url);
 				}
 
 				return false;
