@@ -114,7 +114,7 @@ public class GlobalDataFieldField : Field, ISelectField
                 string text = String.Empty;
                 foreach (CascadingColumn cascadingColumn in CascadingColumns)
                 {
-                    foreach (SelectOption selectOption in Value.Where(o =>
+                    foreach (SelectOption selectOption in (Value ?? new List<SelectOption>()).Where(o =>
                                         o.CascadingColumnId == cascadingColumn.ColumnId).OrderBy(o => o.Title, new AlphanumericComparer()))
                     {
                         text += selectOption.Title + ", ";
@@ -124,7 +124,7 @@ public class GlobalDataFieldField : Field, ISelectField
             }
             else
             {
-                IOrderedEnumerable<string> sortedValue = Value.Select(o => o.Title).OrderBy(t => t, new AlphanumericComparer());
+                IOrderedEnumerable<string>? sortedValue = Value?.Select(o => o.Title).OrderBy(t => t, new AlphanumericComparer());
                 return HasValue ? string.Join(", ", sortedValue) : string.Empty;
             }
         }
