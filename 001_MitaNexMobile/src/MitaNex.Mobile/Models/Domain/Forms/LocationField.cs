@@ -141,6 +141,10 @@ public class LocationField : Field
         {
             DataCollectorSubmissionField.SubmissionValue = NewSubmissionValue();
         }
+        else
+        {
+            DataCollectorSubmissionField.SubmissionValue = null;
+        }
         DataCollectorSubmissionField.SectionInstanceID = SectionInstanceID?.ToString();
     }
 
