@@ -341,9 +341,9 @@ namespace MitaNex.Mobile.Repository
                 FROM DataCollectorSubmissionMedia m
                 INNER JOIN DataCollectorSubmissionField f ON m.DataCollectorSubmissionFieldReferenceID = f.DataCollectorSubmissionFieldReferenceID
                 INNER JOIN DataCollectorSubmission s ON s.DataCollectorSubmissionLocalReferenceID = f.DataCollectorSubmissionLocalReferenceID
-                WHERE m.IsDeleted = 0 AND m.SyncStatus = ? AND s.Status = ?
+                WHERE m.IsDeleted = 0 AND m.SyncStatus = ? AND s.Status = ? AND s.DataCollectorSubmissionLocalReferenceID = ?
                 ORDER BY s.ClientUploadedTimeStamp DESC";
-                return  await database.ExecuteScalarAsync<int>(sql, 1, DataCollectorSubmissionStatus.Completed);
+                return  await database.ExecuteScalarAsync<int>(sql, 1, DataCollectorSubmissionStatus.Completed, dataCollectorSubmissionLocalReferenceID);
                 
             }
             catch (Exception ex)
