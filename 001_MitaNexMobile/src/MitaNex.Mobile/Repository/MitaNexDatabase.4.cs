@@ -54,7 +54,7 @@ namespace MitaNex.Mobile.Repository
                         DataCollectorSubmissionReferenceID = ?
                         WHERE DataCollectorSubmissionLocalReferenceID = ?",
                         Guid.NewGuid().ToString(),
-                        submission.DataCollectorSubmissionReferenceID ?? "");
+                        submission.DataCollectorSubmissionLocalReferenceID);
 
                         //DataCollectorSubmissionField
                         //Allow for the sync to pick up previous values in the sync process for the locked field.
@@ -208,7 +208,7 @@ namespace MitaNex.Mobile.Repository
                         alert.UniqueKey = Guid.NewGuid().ToString();
                         alert.DataCollectorId = submission.DataCollectorID;
                         alert.ReceivedFrom = submission.AssignedByName;
-                        alert.AssignedDateTime = submission.AssignedByTimeStamp.Value;
+                        alert.AssignedDateTime = submission.AssignedByTimeStamp ?? DateTimeHelper.NowCorrected();
                         alert.UserAlerted = false;
                         alert.SubmissionId = submission.DataCollectorSubmissionID;
                         tran.Insert(alert);
