@@ -65,7 +65,8 @@ namespace MitaNex.Mobile.Repository
                     if (!gotIt)
                     {
                         Logging.LogEvent($"Semaphore Timeout: {caller} {currentSemaphoreHolder}");
-                        return;
+                        await _semaphore.WaitAsync();
+                        currentSemaphoreHolder = caller;
                     }
                     else
                     {
