@@ -158,6 +158,7 @@ namespace MitaNex.Mobile.Sync
                 source.HasAPIException = source.HasAPIException || add.HasAPIException;
                 source.IsUnauthorised = source.IsUnauthorised || add.IsUnauthorised;
                 source.HasLostConnection = source.HasLostConnection || add.HasLostConnection;
+                source._cancelled = source._cancelled || add._cancelled;
                 source._events.AddRange(add._events);
                 source._warnings.AddRange(add._warnings);
             }
