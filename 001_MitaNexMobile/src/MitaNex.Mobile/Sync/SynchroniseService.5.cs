@@ -179,11 +179,25 @@ namespace MitaNex.Mobile.Sync
                         break;
                     }
 
-                    int dataCollectorId = await UploadDataCollectorSubmissionMediaAsync(item);
-                    tracker?.UpdateProgress(media, item);
-                    if (dataCollectorId > 0)
+                    try
                     {
-                        await NotifyRecordUpdatedAsync(recordUpdatedAction, AppType.DataCollector, dataCollectorId, false);
+                        int dataCollectorId = await UploadDataCollectorSubmissionMediaAsync(item);
+                        tracker?.UpdateProgress(media, item);
+                        if (dataCollectorId > 0)
+                        {
+                            await NotifyRecordUpdatedAsync(recordUpdatedAction, AppType.DataCollector, dataCollectorId, false);
+                        }
+                    }
+                    catch (APIException apiException)
+                    {
+                        // The media stays waiting and the others go on
+                        AppendToSyncLog($"Media {item.FileName} of record {item.DataCollectorSubmissionReferenceID} refused", apiException);
+                        result.RecordException(apiException, false);
+                    }
+                    catch (IOException ioException)
+                    {
+                        // The local file is missing: the media stays waiting and the others go on
+                        AppendToSyncLog($"Media {item.FileName} of record {item.DataCollectorSubmissionReferenceID} not sent", ioException);
                     }
                 }
             });
