@@ -258,7 +258,7 @@ namespace MitaNex.Mobile.Sync
         {
             SyncStatus result = SyncStatus.StartSync("RefreshAppList");
 
-            await recordUpdatedAction.Invoke(AppType.DocumentDistributor, -1, false);
+            await (recordUpdatedAction?.Invoke(AppType.DocumentDistributor, -1, false) ?? Task.CompletedTask);
 
             result.CompleteSync(CanConnect);
             return result;
@@ -660,7 +660,7 @@ namespace MitaNex.Mobile.Sync
                     var downloadTask = Task.Run(async () =>
                         await SyncDocumentFromPathAsync(cancellationTokenSource.Token, documentReferenceId, appReferenceId, fromDataCollector));
 
-                    await downloadTask;
+                    result += await downloadTask;
                 }
                 catch (Exception e)
                 {
