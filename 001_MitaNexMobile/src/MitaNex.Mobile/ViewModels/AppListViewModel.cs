@@ -675,10 +675,18 @@ public class AppListViewModel : BaseViewModel
         SyncMessage = AppResources.UpdatingUserData;
 
         docSyncCancellationTokenSource = new CancellationTokenSource();
-        await SyncService?.SyncAllDocumentsFromCloudAsync(docSyncCancellationTokenSource.Token);
-        docSyncCancellationTokenSource = null;
+        try
+        {
+            if (SyncService != null)
+                await SyncService.SyncAllDocumentsFromCloudAsync(docSyncCancellationTokenSource.Token);
+        }
+        finally
+        {
+            docSyncCancellationTokenSource?.Dispose();
+            docSyncCancellationTokenSource = null;
 
-        IsSyncingDocs = false;
+            IsSyncingDocs = false;
+        }
 
         if (!IsRefreshing && !DependencyService.Get<SynchroniseService>().IsBackgroundSyncRunning)
         {
