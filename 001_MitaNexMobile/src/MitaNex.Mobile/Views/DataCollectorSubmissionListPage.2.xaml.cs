@@ -36,10 +36,10 @@ public partial class DataCollectorSubmissionListPage : ContentPage
         _ = await PlaySwipeHintAsync(swipeView, indexPath);
     }
 
-    private void ListView_OnItemSwiped(object sender, SwipedItemEventArgs e)
+    private async void ListView_OnItemSwiped(object sender, SwipedItemEventArgs e)
     {
         var swipeView = (SwipeView)sender;
-        Task.Run(async () => await swipeView.CloseAsync());
+        await swipeView.CloseAsync();
     }
 
     /// <summary>
