@@ -142,6 +142,12 @@ public sealed class DeviceHost
             case "show":
                 break;
             case "tap":
+                var (mapName, position) = SplitFirst(rest);
+                if (position.Contains(',') && Matches(mapName).FirstOrDefault() is Microsoft.Maui.Controls.Maps.Map map)
+                {
+                    TapMap(map, position);
+                    break;
+                }
                 Tap(Find(rest));
                 break;
             case "longpress":
@@ -531,6 +537,17 @@ public sealed class DeviceHost
             var xy = p.Split(',');
             return new Point(ParseNumber(xy[0]), ParseNumber(xy[1]));
         }).ToList());
+    }
+
+    /// <summary>A finger on the map at "LAT,LON", which a map takes only while it is enabled.</summary>
+    private static void TapMap(Microsoft.Maui.Controls.Maps.Map map, string position)
+    {
+        if (!map.IsEnabled)
+        {
+            throw new HostCommandException($"'{ScreenPrinter.Describe(map)}' does not respond to a tap");
+        }
+        var latLon = position.Split(',');
+        map.SendMapClicked(new Location(ParseNumber(latLon[0]), ParseNumber(latLon[1])));
     }
 
     private static (string first, string rest) SplitFirst(string text)

@@ -79,7 +79,7 @@ public class FieldEditorTests : IClassFixture<AppServer>
         var screen = session.Run("location 51.5072 -0.1276", "tap Site location:", "tap DoneButton");
         Assert.Matches("\"Site location:\"\n  \"Captured .* - \\{51.5072, -0.1276\\}\"", screen);
 
-        screen = session.Run("tap Site location:", "tap MovePinLabel", "answer Yes", "location 53.4808 -2.2426", "tap DoneButton");
+        screen = session.Run("tap Site location:", "tap MovePinLabel", "answer Yes", "tap Map 53.4808,-2.2426", "location 52.2053 0.1218", "tap DoneButton");
         Assert.Matches("\"Site location:\"\n  \"Captured .* - \\{53.4808, -2.2426\\}\"", screen);
     }
 

@@ -47,7 +47,10 @@ public partial class LocationSelectionPage : ContentPage
 
     void LocationSelectionPage_GeoLocationChanged(object sender, Microsoft.Maui.Devices.Sensors.GeolocationLocationChangedEventArgs geolocationLocationChangedEventArgs)
     {
-        UpdateLocation(geolocationLocationChangedEventArgs.Location);
+        if (!_captureChanges)
+        {
+            UpdateLocation(geolocationLocationChangedEventArgs.Location);
+        }
     }
 
     public void InitExistingLocation(Location initialLocation, Location lastKnownLocation, DateTime lastKnownDateTime)
