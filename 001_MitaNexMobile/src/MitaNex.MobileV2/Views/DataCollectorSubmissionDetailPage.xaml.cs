@@ -439,7 +439,7 @@ public partial class DataCollectorSubmissionDetailPage : BasePage, IDisposable
 
                 if (nextSelected != sectionToRemove)
                 {
-                    var removeResult = await ViewModel.RemoveRepeatingSection(sectionToRemove.Section.InstanceID);
+                    var removeResult = await ViewModel.RemoveRepeatingSection(nextToRemove.Section.InstanceID);
                     var removedSection = removeResult.Item1;
                     var furtherRepeatedSectionsAllowed = removeResult.Item2;
 
@@ -789,6 +789,13 @@ public partial class DataCollectorSubmissionDetailPage : BasePage, IDisposable
                 base.OnBackButtonPressed();
 
                 IsPageOpen = false;
+
+                if (_taskCompletionSource != null)
+                {
+                    _taskCompletionSource.SetResult(null);
+                    _taskCompletionSource = null;
+                }
+
                 return false;
             }
 
