@@ -117,7 +117,7 @@ public class CurrencyFieldControl : BaseFieldControl
 
     private void OnTextEntryCompleted(object sender, EventArgs e)
     {
-        if (!_numberValidationBehaviour.IsValid())
+        if (_numberValidationBehaviour.IsValid())
         {
             MoveToNextControl();
         }
@@ -136,9 +136,9 @@ public class CurrencyFieldControl : BaseFieldControl
 
         if (returnValue && this._currencyField.HasValue)
         {
-            TextEntry.TextChanged -= Behavior_TextChanged;
+            _numberValidationBehaviour.TextChanged -= Behavior_TextChanged;
             TextEntry.Text = this._currencyField.Value.Value.ToString("0.##");
-            TextEntry.TextChanged += Behavior_TextChanged;
+            _numberValidationBehaviour.TextChanged += Behavior_TextChanged;
         }
 
         return returnValue;
@@ -154,12 +154,12 @@ public class CurrencyFieldControl : BaseFieldControl
 
                 if (TextEntry is not null)
                 {
-                    TextEntry.TextChanged -= Behavior_TextChanged;
+                    _numberValidationBehaviour.TextChanged -= Behavior_TextChanged;
                     TextEntry.Behaviors.Remove(_numberValidationBehaviour);
 
                     TextEntry.Text = "";
 
-                    TextEntry.TextChanged += Behavior_TextChanged;
+                    _numberValidationBehaviour.TextChanged += Behavior_TextChanged;
                     TextEntry.Behaviors.Add(_numberValidationBehaviour);
                 }
 
