@@ -95,9 +95,9 @@ namespace MitaNex.Mobile.Controls.DataCollector
             {
                 if (_numberField.HasValue)
                 {
-                    TextEntry.TextChanged -= Behavior_TextChanged;
+                    _numberValidationBehaviour.TextChanged -= Behavior_TextChanged;
                     TextEntry.Text = _numberField.Value.Value.ToString("0.#####");
-                    TextEntry.TextChanged += Behavior_TextChanged;
+                    _numberValidationBehaviour.TextChanged += Behavior_TextChanged;
                 }
                 return true;
             }
@@ -111,10 +111,10 @@ namespace MitaNex.Mobile.Controls.DataCollector
                 _numberField.Value = null;
                 if (TextEntry != null)
                 {
-                    TextEntry.TextChanged -= Behavior_TextChanged;
+                    _numberValidationBehaviour.TextChanged -= Behavior_TextChanged;
                     TextEntry.Behaviors.Remove(_numberValidationBehaviour);
                     TextEntry.Text = "";
-                    TextEntry.TextChanged += Behavior_TextChanged;
+                    _numberValidationBehaviour.TextChanged += Behavior_TextChanged;
                     TextEntry.Behaviors.Add(_numberValidationBehaviour);
                 }
                 await ViewModel.PersistDraftSubmission(_numberField);
