@@ -100,7 +100,7 @@ namespace MitaNex.Mobile.Timers
                 {
                     var existingRecord = database.Find<TimerLocation>(timerId);
 
-                    if (existingRecord is not null)
+                    if (existingRecord is not null && existingRecord.Latitude.HasValue && existingRecord.Longitude.HasValue)
                     {
                         return new Microsoft.Maui.Devices.Sensors.Location
                         {
