@@ -13,6 +13,7 @@ namespace MitaNex.Mobile.Sync
         {
         private Func<double, string, Task> _viewModelCallBack;
         private List<DataCollectorSubmissionMedia> _progressList;
+        private IEnumerable<DataCollectorSubmissionMedia> _progressSource;
         private List<DataCollectorSubmissionMedia> _backgroundSyncSubmissionMediaList;
         private double _backgroundSyncSubmissionMediaListCount;
         private readonly object syncProgressLock = new object();
@@ -31,8 +32,9 @@ namespace MitaNex.Mobile.Sync
 
         public void UpdateProgress(IEnumerable<DataCollectorSubmissionMedia> dataCollectorSubmissionMedias, DataCollectorSubmissionMedia dataCollectorSubmissionMedia)
             {
-            if (_progressList == null)
+            if (_progressList == null || !ReferenceEquals(_progressSource, dataCollectorSubmissionMedias))
                 {
+                _progressSource = dataCollectorSubmissionMedias;
                 _progressList = new List<DataCollectorSubmissionMedia>(dataCollectorSubmissionMedias);
                 }
 
