@@ -96,7 +96,7 @@ public partial class AppListView : ContentView
         }
     }
 
-    private void OpenPage(Page targetPage)
+    private async void OpenPage(Page targetPage)
     {
         ViewModel.CurrentOpenAppViewModel = targetPage.BindingContext as BaseViewModel;
 
@@ -109,7 +109,7 @@ public partial class AppListView : ContentView
         {
             // pop to root
             while (!(Application.Current.MainPage.Navigation.NavigationStack.Last() is MainPagePhone))
-                Application.Current.MainPage.Navigation.PopAsync();
+                await Application.Current.MainPage.Navigation.PopAsync();
 
             // open the selected app
             Application.Current.MainPage.Navigation.PushAsync(targetPage);
