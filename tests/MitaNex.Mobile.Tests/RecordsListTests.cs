@@ -40,6 +40,20 @@ public class RecordsListTests : IClassFixture<AppServer>
     }
 
     [Fact]
+    public void A_date_sort_puts_a_record_without_the_date_first()
+    {
+        using var session = AppSession.Start(_server);
+        session.SignIn();
+        session.OpenApp("Site Inspection");
+        session.Run("toolbar New", "type Inspector Una Undated", "back", "answer Save & Exit",
+            "toolbar New", "tap Inspection date: *", "answer 2026-12-10", "type Inspector Dana Dated", "back", "answer Save & Exit");
+        Assert.Contains("0: image File: cloud_red.png | [PropertiesTapHotspot] button \"\" | \"December 10 2026\" | \"Dana Dated\"", session.Run("type mitaNexSearchBar Dated"));
+
+        var screen = session.Run("tap sort_order_ascending.png", "tap on 2nd sort");
+        Assert.Contains("0: image File: cloud_red.png | [PropertiesTapHotspot] button \"\" | \"Una Undated\"", screen);
+    }
+
+    [Fact]
     public void A_submitted_record_opened_from_its_row_is_edited_and_resubmitted()
     {
         using var session = AppSession.Start(_server);

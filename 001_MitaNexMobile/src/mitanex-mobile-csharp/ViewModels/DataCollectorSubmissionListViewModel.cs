@@ -954,7 +954,7 @@ public class DataCollectorSubmissionListViewModel : BaseViewModel
 
             case DataCollectorControlType.Date:
             case DataCollectorControlType.DateAndTime:
-                return Convert.ToDateTime(value);
+                return (value == null || value.ToString() == string.Empty) ? DateTime.MinValue : Convert.ToDateTime(value);
 
             case DataCollectorControlType.Time:
                 return (value == null || value.ToString() == string.Empty) ? new TimeSpan() : TimeSpan.Parse(value.ToString());
