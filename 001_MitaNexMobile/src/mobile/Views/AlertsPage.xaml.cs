@@ -76,24 +76,31 @@ public partial class AlertsPage : BasePage
                     MainThread.BeginInvokeOnMainThread(async () =>
                     {
                         ViewModel.IsBusy = true;
+                        try
+                        {
+                            var tooltipDocumentViewModel = TooltipDocumentViewModel.ForAlert(myalert.ToolTipDocumentFileName, myalert.ID);
+                            MitaNex.Mobile.Diagnostics.LocalDiagnostics.LogEvent($"Opening Tooltip Document: {myalert.ToolTipDocumentFileName}");
+                            if (!await tooltipDocumentViewModel.EnsureDownloadAsync(ShowTooltipDocumentDownloadRequiredMessage))
+                            {
+                                ViewModel.IsBusy = false;
+                                await ToastService.ShowLongToastAsync(AppResources.UnableToOpenDoc_NoConnection);
+                                return;
+                            }
 
-                        var tooltipDocumentViewModel = TooltipDocumentViewModel.ForAlert(myalert.ToolTipDocumentFileName, myalert.ID);
-                        MitaNex.Mobile.Diagnostics.LocalDiagnostics.LogEvent($"Opening Tooltip Document: {myalert.ToolTipDocumentFileName}");
-                        if (!await tooltipDocumentViewModel.EnsureDownloadAsync(ShowTooltipDocumentDownloadRequiredMessage))
+                            ToolTipPDFViewPage pdfToolTip = new ToolTipPDFViewPage(tooltipDocumentViewModel)
+                            {
+                                Title = myalert.AlertTitle
+                            };
+
+                            await Navigation.PushModalAsync(pdfToolTip);
+
+                            ViewModel.IsBusy = false;
+                        }
+                        catch (Exception ex)
                         {
                             ViewModel.IsBusy = false;
-                            await ToastService.ShowLongToastAsync(AppResources.UnableToOpenDoc_NoConnection);
-                            return;
+                            Logging.LogException(ex);
                         }
-
-                        ToolTipPDFViewPage pdfToolTip = new ToolTipPDFViewPage(tooltipDocumentViewModel)
-                        {
-                            Title = myalert.AlertTitle
-                        };
-
-                        await Navigation.PushModalAsync(pdfToolTip);
-
-                        ViewModel.IsBusy = false;
                     });
                 }
             }
