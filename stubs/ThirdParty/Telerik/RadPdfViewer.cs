@@ -1,5 +1,6 @@
 // Stand-in for Telerik.Maui.Controls: RadPdfViewer. It holds the document source it is given (for the host to list) and,
-// once it is on screen (after the work that set Source), checks that the source is a PDF and raises PageElementsLoaded.
+// once it is on screen (after the work that set Source), checks that the source is a PDF and raises PageElementsLoaded,
+// or SourceException when it is not.
 // Nothing is rendered.
 using Microsoft.Maui.Controls;
 using Telerik.Maui.Controls.PdfViewer;
@@ -16,6 +17,8 @@ public class RadPdfViewer : View
     private int _loadVersion;
 
     public event EventHandler<PageElementsLoadedEventArgs> PageElementsLoaded;
+
+    public event EventHandler<SourceExceptionEventArgs> SourceException;
 
     public DocumentSource Source
     {
@@ -54,12 +57,14 @@ public class RadPdfViewer : View
             if (stream.ReadAtLeast(header, header.Length, throwOnEndOfStream: false) < header.Length || System.Text.Encoding.ASCII.GetString(header) != "%PDF-")
             {
                 Console.Error.WriteLine($"RadPdfViewer: {source} is not a PDF document.");
+                SourceException?.Invoke(this, new SourceExceptionEventArgs(new InvalidDataException($"{source} is not a PDF document")));
                 return;
             }
         }
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException or ArgumentException or NotSupportedException)
         {
             Console.Error.WriteLine($"RadPdfViewer: {source} could not be read: {ex.Message}");
+            SourceException?.Invoke(this, new SourceExceptionEventArgs(ex));
             return;
         }
         IsDocumentLoaded = true;

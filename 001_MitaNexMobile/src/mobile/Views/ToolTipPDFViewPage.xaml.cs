@@ -29,6 +29,7 @@ public partial class ToolTipPDFViewPage : ContentPage
         try
         {
             string documentPath = ViewModel.GetDocumentPath();
+            pdfView.SourceException += PdfView_SourceException;
             pdfView.Source = documentPath;
             pdfView.MaxZoomLevel = 10;
             pdfView.PageElementsLoaded += PdfView_PageElementsLoaded;
@@ -52,6 +53,12 @@ public partial class ToolTipPDFViewPage : ContentPage
         base.OnDisappearing();
         ViewModel.IsBusy = false;
         pdfView.PageElementsLoaded -= PdfView_PageElementsLoaded;
+        pdfView.SourceException -= PdfView_SourceException;
+    }
+
+    private void PdfView_SourceException(object sender, EventArgs e)
+    {
+        ViewModel.IsBusy = false;
     }
 
     private void PdfView_PageElementsLoaded(object sender, Telerik.Maui.Controls.PdfViewer.PageElementsLoadedEventArgs e)
