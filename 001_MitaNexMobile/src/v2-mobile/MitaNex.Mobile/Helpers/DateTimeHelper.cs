@@ -169,7 +169,7 @@ public static class DateTimeHelper
             return first!.Value.DateTime;
         }
 
-        return new DateTime(Math.Max(first.Value.Ticks, second.Value.Ticks));
+        return first.Value >= second.Value ? first.Value.DateTime : second.Value.DateTime;
     }
 
     public static DateTime ToUTCTime(DateTime originalDateTime, string originalTimeZone)
