@@ -44,6 +44,20 @@ public class DocumentTests : IClassFixture<AppServer>
     }
 
     [Fact]
+    public void A_document_added_that_is_not_a_pdf_shows_no_pages_and_back_closes_it()
+    {
+        using var session = AppSession.Start();
+        session.SignIn();
+        session.OpenApp("Health and Safety Library");
+        var notes = Path.Combine(session.Home, "Scaffold notes.txt");
+        File.WriteAllText(notes, "Tags checked weekly");
+
+        session.Run("tap Guides", $"pick {notes}", "toolbar Upload PDF", "answer Yes");
+        Assert.Contains("== page PDFViewPage", session.Run("item documentList 1"));
+        Assert.Contains("1: \"Scaffold notes.txt\"", session.Run("tap Back"));
+    }
+
+    [Fact]
     public void The_information_button_shows_the_documents_properties()
     {
         using var session = AppSession.Start(_server);

@@ -39,6 +39,7 @@ namespace MitaNex.Mobile.Views
             {
                 string path = ViewModel.GetDocumentPath();
 
+                pdfView.SourceException += this.PdfView_SourceException;
                 pdfView.Source = path;
                 pdfView.MaxZoomLevel = 10;
                 pdfView.PageElementsLoaded += this.PdfView_PageElementsLoaded;
@@ -56,9 +57,15 @@ namespace MitaNex.Mobile.Views
             base.OnDisappearing();
             ViewModel.IsBusy = false;
             pdfView.PageElementsLoaded -= this.PdfView_PageElementsLoaded;
+            pdfView.SourceException -= this.PdfView_SourceException;
         }
 
         private void PdfView_PageElementsLoaded(object sender, PageElementsLoadedEventArgs e)
+        {
+            ViewModel.IsBusy = false;
+        }
+
+        private void PdfView_SourceException(object sender, SourceExceptionEventArgs e)
         {
             ViewModel.IsBusy = false;
         }
