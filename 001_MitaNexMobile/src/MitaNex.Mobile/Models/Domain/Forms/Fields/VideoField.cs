@@ -180,19 +180,12 @@ namespace MitaNex.Mobile.Models.Domain.Forms
 
         public override void UpdateDataCollectorSubmissionField()
         {
-            if (
-                this.DataCollectorSubmissionMedia != null
-                &&
-                this.DataCollectorSubmissionMedia.Any()
-                &&
-                (
-                    this.Value == null
-                    ||
-                    this.Value.Filename != this.DataCollectorSubmissionMedia.First().FileName
-                )
-            )
+            if (this.DataCollectorSubmissionMedia != null)
             {
-                this.DataCollectorSubmissionMedia.First().IsDeleted = true;
+                foreach (var media in this.DataCollectorSubmissionMedia.Where(m => this.Value == null || this.Value.Filename != m.FileName))
+                {
+                    media.IsDeleted = true;
+                }
             }
 
             //update the media array.
