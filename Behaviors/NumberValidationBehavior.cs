@@ -57,7 +57,7 @@ namespace MitaNex.Mobile.Behaviors
             var isValid = true;
             if (SetDecimalPlaces != null && SetDecimalPlaces != 0)
             {
-                string strValue = value.ToString(System.Globalization.CultureInfo.InvariantCulture);
+                string strValue = value.ToString(CultureInfo.InvariantCulture);
                 if (!(strValue.Contains('.') && strValue.Split('.')[1].Length == SetDecimalPlaces))
                 {
                     isValid = false;
