@@ -1081,6 +1081,11 @@ public class DataCollectorSubmissionViewModel : BaseViewModel
         catch (Exception ex)
         {
             Logging.LogException(ex);
+
+            await Application.Current.MainPage.DisplayAlert(
+                AppResources.Alert,
+                "An error occurred while saving your changes. Please try again.",
+                AppResources.OK);
         }
         finally
         {
