@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using MitaNex.Mobile.Enums;
 using MitaNex.Mobile.Models.Database;
 using MitaNex.Mobile.Models.Domain.Forms;
@@ -108,13 +109,13 @@ namespace MitaNex.Mobile.Controls.DataCollector
 
         #region Methods
 
-        public override void ClearValue(bool forceIfReadonly = false)
+        public override async Task ClearValue(bool forceIfReadonly = false)
         {
             if (!ReadOnly | forceIfReadonly && _dateTimeField.HasValue)
             {
                 _dateTimeField.ClearValue();
                 Picker.Text = "";
-                ViewModel.PersistDraftSubmission(_dateTimeField);
+                await ViewModel.PersistDraftSubmission(_dateTimeField);
             }
         }
 
