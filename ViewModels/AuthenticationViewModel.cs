@@ -1,6 +1,5 @@
 using System.Net.Http;
 using System.Security.Cryptography;
-using System.Text;
 using MitaNex.Mobile.Diagnostics;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Interfaces;
@@ -64,7 +63,6 @@ public class AuthenticationViewModel : BaseViewModel
     public async Task<string> SignIn(string username, string password)
     {
         username = username.ToLower().Trim();
-        var passwordHash = HashPassword(username, password);
 
         try
         {
@@ -77,7 +75,7 @@ public class AuthenticationViewModel : BaseViewModel
                     var (authenticationResponse, httpStatus) = await API.Login(username, password);
                     if (httpStatus == 200 && authenticationResponse != null)
                     {
-                        return await CompleteSignInAsync(authenticationResponse, username, passwordHash);
+                        return await CompleteSignInAsync(authenticationResponse, username, HashPassword(password, RandomNumberGenerator.GetBytes(16)));
                     }
 
                     LocalDiagnostics.LogEvent($"Sign in refused for {username}: {httpStatus}");
@@ -89,7 +87,7 @@ public class AuthenticationViewModel : BaseViewModel
                 }
             }
 
-            return await SignInOfflineAsync(username, passwordHash);
+            return await SignInOfflineAsync(username, password);
         }
         catch (Exception ex)
         {
@@ -133,7 +131,7 @@ public class AuthenticationViewModel : BaseViewModel
         return configuration.LastLoginID.ToString();
     }
 
-    private async Task<string> SignInOfflineAsync(string username, string passwordHash)
+    private async Task<string> SignInOfflineAsync(string username, string password)
     {
         if (!StorageService.HasDatabasePath(username))
         {
@@ -143,7 +141,8 @@ public class AuthenticationViewModel : BaseViewModel
         await DatabaseService.InitDatabase(username);
         var configuration = await UserDatabase.ReadConfigurationAsync();
 
-        if (configuration?.PasswordHash != passwordHash)
+        var salt = configuration?.PasswordHash?.Split(':')[0];
+        if (salt == null || configuration.PasswordHash != HashPassword(password, Convert.FromBase64String(salt)))
         {
             DatabaseService.CloseDatabase();
             return AppResources.InvalidLoginCredentials;
@@ -179,9 +178,10 @@ public class AuthenticationViewModel : BaseViewModel
         ApplicationVariable.VideoMaxLengthInSeconds = configuration.VideoMaxLengthInSeconds ?? 0;
     }
 
-    private static string HashPassword(string username, string password)
+    private static string HashPassword(string password, byte[] salt)
     {
-        return Convert.ToBase64String(SHA256.HashData(Encoding.UTF8.GetBytes($"{username}:{password}")));
+        var hash = Rfc2898DeriveBytes.Pbkdf2(password, salt, 600000, HashAlgorithmName.SHA256, 32);
+        return $"{Convert.ToBase64String(salt)}:{Convert.ToBase64String(hash)}";
     }
 
     #endregion

@@ -1,3 +1,4 @@
+using Microsoft.Maui.Networking;
 using MitaNex.Mobile.Helpers;
 using MitaNex.Mobile.Repository;
 
@@ -38,6 +39,34 @@ public class SignInTests : IClassFixture<AppServer>
         Assert.Contains("== page LoginPage", screen);
         Assert.Contains("message: Incorrect username or password", screen);
         Assert.Contains("[PasswordEntry] entry \"\"", screen);
+    }
+
+    [Fact]
+    public void Without_a_network_the_password_of_the_last_sign_in_opens_the_app_and_a_wrong_one_does_not()
+    {
+        using var session = AppSession.Start(_server);
+        var database = DependencyService.Get<IDatabaseService>();
+        session.SignIn();
+        var firstHash = session.Wait(database.Database.ReadConfigurationAsync()).PasswordHash;
+        session.Run("quit");
+        session.Restart();
+        session.SignIn();
+
+        // each sign-in stores the password hashed with a new salt
+        Assert.NotEqual(firstHash, session.Wait(database.Database.ReadConfigurationAsync()).PasswordHash);
+
+        session.Run("quit");
+        session.Restart();
+        Connectivity.SetNetworkAccess(NetworkAccess.None);
+        try
+        {
+            Assert.Contains("message: Invalid credentials", session.Run("type UsernameEntry jane.smith", "type PasswordEntry Field2025!", "tap SignInButton"));
+            Assert.Contains("== page MainPagePhone", session.SignIn());
+        }
+        finally
+        {
+            Connectivity.SetNetworkAccess(NetworkAccess.Internet);
+        }
     }
 
     [Fact]
