@@ -74,12 +74,14 @@ public class HomeListTests : IClassFixture<AppServer>
         using var session = AppSession.Start();
         session.SignIn("admin@mitanex", "Admin2026!");
         session.OpenApp("Site Inspection");
-        session.SubmitSiteInspection("2026-12-01", 0, "Rory Arrival");
+        // the inspection date may lie up to 14 days back
+        var date = DateTime.Today.AddDays(-2);
+        session.SubmitSiteInspection($"{date:yyyy-MM-dd}", 0, "Rory Arrival");
         session.WaitFor("cloud_green.png");
 
         session.NewDevice();
         session.SignIn();
-        Assert.Contains("\"Northgate Depot\" | \"December 01 2026\" | \"Rory Arrival\"", session.OpenApp("Site Inspection"));
+        Assert.Contains($"\"Northgate Depot\" | \"{date:MMMM dd yyyy}\" | \"Rory Arrival\"", session.OpenApp("Site Inspection"));
 
         // a pull after the records page was open syncs, and so does the next one
         session.Run("back", "refresh appList");

@@ -45,9 +45,10 @@ public class RecordsListTests : IClassFixture<AppServer>
         using var session = AppSession.Start(_server);
         session.SignIn();
         session.OpenApp("Site Inspection");
+        var date = DateTime.Today.AddDays(-2);
         session.Run("toolbar New", "type Inspector Una Undated", "back", "answer Save & Exit",
-            "toolbar New", "tap Inspection date: *", "answer 2026-12-10", "type Inspector Dana Dated", "back", "answer Save & Exit");
-        Assert.Contains("0: image File: cloud_red.png | [PropertiesTapHotspot] button \"\" | \"December 10 2026\" | \"Dana Dated\"", session.Run("type mitaNexSearchBar Dated"));
+            "toolbar New", "tap Inspection date: *", $"answer {date:yyyy-MM-dd}", "type Inspector Dana Dated", "back", "answer Save & Exit");
+        Assert.Contains($"0: image File: cloud_red.png | [PropertiesTapHotspot] button \"\" | \"{date:MMMM dd yyyy}\" | \"Dana Dated\"", session.Run("type mitaNexSearchBar Dated"));
 
         var screen = session.Run("tap sort_order_ascending.png", "tap on 2nd sort");
         Assert.Contains("0: image File: cloud_red.png | [PropertiesTapHotspot] button \"\" | \"Una Undated\"", screen);
@@ -59,11 +60,12 @@ public class RecordsListTests : IClassFixture<AppServer>
         using var session = AppSession.Start(_server);
         session.SignIn();
         session.OpenApp("Site Inspection");
-        session.SubmitSiteInspection("2026-12-10", 1, "Rita Resubmit");
-        session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmit\"");
+        var date = DateTime.Today.AddDays(-2);
+        session.SubmitSiteInspection($"{date:yyyy-MM-dd}", 1, "Rita Resubmit");
+        session.WaitFor($"cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"{date:MMMM dd yyyy}\" | \"Rita Resubmit\"");
 
         session.Run("type mitaNexSearchBar Rita Resubmit", "item " + List + " 0", "type Inspector Rita Resubmitted", "tap Submit", "answer Submit");
-        session.WaitFor("cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"December 10 2026\" | \"Rita Resubmitted\"");
+        session.WaitFor($"cloud_green.png | [PropertiesTapHotspot] button \"\" | \"Riverside Works\" | \"{date:MMMM dd yyyy}\" | \"Rita Resubmitted\"");
 
         Assert.Contains("\"Revision No\"\n  \"2\"", session.Run("tap PropertiesTapHotspot"));
     }
